@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using FFImageLoading.Forms;
+
+namespace Garvirix.Controls
+{
+    public delegate void ObjectCallbackHandler(object obj);
+
+    /// <summary>
+    /// The two appearance variants a template can take.
+    /// </summary>
+    public enum TemplateStyle
+    {
+        Transparent,
+        Dark
+    }
+}

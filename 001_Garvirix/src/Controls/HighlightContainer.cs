@@ -1,0 +1,75 @@
+using Xamarin.Forms;
+
+namespace Garvirix.Controls
+{
+	/// <summary>
+	/// Content view whose background switches to HighlightBackground while IsHighlighted is true.
+	/// </summary>
+	public class HighlightContainer : ContentView
+	{
+		public static readonly BindableProperty HighlightBackgroundProperty = BindableProperty.Create(
+			"HighlightBackground",
+			typeof(Color),
+			typeof(HighlightContainer),
+			default(Color),
+			defaultBindingMode: BindingMode.OneWay);
+
+		public Color HighlightBackground
+		{
+			get { return (Color)GetValue(HighlightBackgroundProperty); }
+			set { SetValue(HighlightBackgroundProperty, value); }
+		}
+
+		public static readonly BindableProperty IsHighlightedProperty = BindableProperty.Create(
+			"IsHighlighted",
+			typeof(bool),
+			typeof(HighlightContainer),
+			false,
+			defaultBindingMode: BindingMode.OneWay,
+			propertyChanged: HandleBindingPropertyChangedDelegate);
+
+		public bool IsHighlighted
+		{
+			get { return (bool)GetValue(IsHighlightedProperty); }
+			set { SetValue(IsHighlightedProperty, value); }
+		}
+
+		private Color originBackground;
+
+		public HighlightContainer()
+		{
+			// Captures the background at construction time, before any value is set by a style or
+			// binding; unhighlighting returns to it.
+			originBackground = BackgroundColor;
+
+			// Default highlight color; a binding or setter can replace it.
+			HighlightBackground = CommonStyleProvider.Colors.Containers.AccentBackground;
+			Padding = 5;
+		}
+
+		private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
+		{
+			var control = (HighlightContainer)bindable;
+
+			var isHighLighted = newValue;
+			// A bool value is never null, so this check never returns.
+			if (isHighLighted == null)
+				return;
+
+			control.Draw((bool)newValue);
+		}
+
+		private void Draw(bool isHighlighted)
+		{
+			// Changing HighlightBackground while highlighted has no effect until IsHighlighted
+			// changes again.
+			if (isHighlighted)
+			{
+				BackgroundColor = HighlightBackground;
+			} else
+			{
+				BackgroundColor = originBackground;
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace Garvirix.Controls
+{
+	/// <summary>
+	/// Page template with no members of its own; everything comes from BaseTemplate.
+	/// </summary>
+	public class PrimaryTemplate : BaseTemplate
+	{
+		public PrimaryTemplate()
+		{
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Garvirix.Controls;
+
+namespace Garvirix.Controls
+{
+    /// <summary>
+    /// Navigation page with a near-black bar (33,33,33) and white title text.
+    /// </summary>
+    public class StandardNavigationPage : NavigationPage
+    {
+        public StandardNavigationPage() : base()
+        {
+            BarBackgroundColor = Color.FromRgb(33,33,33);
+            BarTextColor = Color.White;
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using Xamarin.Forms;
+using Prism.Navigation;
+using Garvirix.Models;
+using Garvirix.Providers;
+using Prism.Commands;
+using Acr.UserDialogs;
+
+namespace Garvirix.ViewModels
+{
+    /// <summary>
+    /// Shows a picture passed in through navigation and forwards it to the page that adds it to an
+    /// album.
+    /// </summary>
+    public class ConfirmImagePageViewModel : BaseVM, INavigationAware
+    {
+        byte[] _picture;
+        public byte[] Picture
+        {
+            get { return _picture; }
+            set { SetProperty(ref _picture, value); }
+        }
+
+        IAudioRecordingService _audio;
+        public DelegateCommand AddLaterCommand { get; private set; }
+
+        public ConfirmImagePageViewModel(INavigationService navigationService, IAudioRecordingService audioService) : base(navigationService)
+        {
+            _audio = audioService;
+            Picture = null;
+
+            AddLaterCommand = new DelegateCommand(() =>
+            {
+                var parameters = new NavigationParameters();
+                // Sent under the key "picture", while AddPictureToAlbumPageViewModel reads
+                // "pictureData".
+                parameters.Add("picture", Picture);
+                this._navigation.NavigateAsync("AddPictureToAlbumPage", parameters);
+            });
+        }
+
+        public void OnNavigatedFrom(NavigationParameters parameters)
+        {
+            App.HideMenu();
+        }
+
+        public void OnNavigatedTo(NavigationParameters parameters)
+        {
+
+            // Throws InvalidCastException if "picture" holds something other than a byte array; a
+            // missing key gives null.
+            var pic = (byte[])parameters["picture"];
+            Picture = pic;
+        }
+
+        public void OnNavigatingTo(NavigationParameters parameters)
+        {
+        }
+    }
+}
