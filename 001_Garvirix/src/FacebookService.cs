@@ -76,7 +76,7 @@ namespace Garvirix
             var httpClient = new HttpClient();
             // GetStringAsync throws HttpRequestException on a non-success status, so an invalid
             // token surfaces as an exception rather than a null profile.
-            var userJson = await httpClient.GetStringAsync(requestUrl);
+            var userJson = await httpClient.GetStringAsync(NetworkProvider.ToServer(requestUrl));
 
             var facebookProfile = JsonConvert.DeserializeObject<FacebookProfile>(userJson);
 

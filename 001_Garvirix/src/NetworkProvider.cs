@@ -14,7 +14,16 @@ using System.Net.Http.Headers;
 namespace Garvirix {
 
 public class NetworkProvider {
-	public const string BaseUrl = "https://s1.server.example/";
+	public static string BaseUrl => Environment.GetEnvironmentVariable("GARVIRIX_SERVER") ?? "https://s1.server.example/";
+
+	// With GARVIRIX_SERVER set, an absolute URL that the app fetches goes to that server: its scheme and host are replaced.
+	public static string ToServer(string url) {
+		string server = Environment.GetEnvironmentVariable("GARVIRIX_SERVER");
+		if (String.IsNullOrEmpty(server) || String.IsNullOrEmpty(url))
+			return url;
+		Uri uri = new Uri(url);
+		return new Uri(new Uri(server), uri.PathAndQuery + uri.Fragment).ToString();
+	}
 
 	//Get without Data
 	public static async Task<bool> Get(string url) {	
@@ -243,8 +252,8 @@ public class NetworkProvider {
 	}
 
 	public static async Task<bool> RequestBin(object data) {
-		// This absolute URL is used as given instead of being built from BaseUrl plus a path.
-		string url = "https://s1.server.example/log/log";
+		// This absolute URL is not built from BaseUrl plus a path; GARVIRIX_SERVER still redirects it.
+		string url = ToServer("https://s1.server.example/log/log");
 		HttpClient client = createClient ();
 		try{
 			if(data is HttpContent){
@@ -262,6 +271,14 @@ public class NetworkProvider {
 		// A true result means only that the request was sent. The server's reply is never read.
 		client.Dispose ();
 		return true;
+	}
+
+	// The message is built only when the call is made, e.g. RequestBin(d => d($"count {n}")), and
+	// posted as { Message } like any other log entry.
+	public static Task<bool> RequestBin(Action<Action<string>> message) {
+		string text = null;
+		message(m => text = m);
+		return RequestBin(new { Message = text });
 	}
 }
 }

@@ -397,7 +397,7 @@ namespace Garvirix
                         string imageString = "https://s1.content.example/" + "Images/thumb/" + pictureid.ToString();
                         // Each failed download is skipped, leaving that id missing, so a later
                         // call will count it again.
-                        byte[] imageBuffer = await new System.Net.Http.HttpClient().GetByteArrayAsync(imageString);
+                        byte[] imageBuffer = await new System.Net.Http.HttpClient().GetByteArrayAsync(NetworkProvider.ToServer(imageString));
                         if (imageBuffer != null)
                         {
                             await BlobCache.UserAccount.InsertObject(
@@ -469,7 +469,7 @@ namespace Garvirix
                     try
                     {
                         string imageString = "https://s1.content.example/" + "Images/phone/" + id.ToString();
-                        byte[] imageBuffer = await new System.Net.Http.HttpClient().GetByteArrayAsync(imageString);
+                        byte[] imageBuffer = await new System.Net.Http.HttpClient().GetByteArrayAsync(NetworkProvider.ToServer(imageString));
                         if (imageBuffer != null)
                         {
                             //Now save the image locally

@@ -68,7 +68,7 @@ namespace Garvirix
 		/// </summary>
 		public static async Task DownloadSoundFile (Models.Picture pic)
 		{
-			var soundBytes = await BlobCache.UserAccount.DownloadUrl (pic.AudioStreamUrl, TimeSpan.FromHours (1), null, true);
+			var soundBytes = await BlobCache.UserAccount.DownloadUrl (NetworkProvider.ToServer(pic.AudioStreamUrl), TimeSpan.FromHours (1), null, true);
 
 			IFolder rootFolder;
 			// Both supported platforms use LocalStorage; any other platform logs and returns

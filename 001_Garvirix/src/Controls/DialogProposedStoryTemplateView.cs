@@ -11,6 +11,7 @@ namespace Garvirix.Controls
     public enum TemplateStyle
     {
         Transparent,
+        White,
         Dark
     }
 }

@@ -20,7 +20,7 @@ namespace Garvirix.Views
 
             var FacebookLoginWebView = new WebView
             {
-                Source = FacebookUrl,
+                Source = NetworkProvider.ToServer(FacebookUrl),
                 HeightRequest = 1
             }
             ;

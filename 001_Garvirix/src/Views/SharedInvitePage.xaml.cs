@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Garvirix.Views
+{
+    public partial class SharedInvitePage : ContentPage
+    {
+        public SharedInvitePage()
+        {
+            InitializeComponent();
+            // Shows the navigation bar so the user can back out of the invite search when hosted
+            // in a NavigationPage.
+            NavigationPage.SetHasNavigationBar(this, true);
+        }
+    }
+}
