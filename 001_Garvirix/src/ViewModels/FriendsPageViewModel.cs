@@ -43,6 +43,8 @@ namespace Garvirix.ViewModels
                 NavigationParameters param = new NavigationParameters();
                 param.Add("album", album);
                 param.Add("fromFriends", true);
+                // The slideshow shows its pictures from the one named here, so the first is named.
+                param.Add("pictureId", album.PictureIds.Count > 0 ? album.PictureIds[0].ToString() : "");
 
                 UserDialogs.Instance.HideLoading();
                 await _navigation.NavigateAsync("AlbumSlideshowPage", param, false);

@@ -32,6 +32,8 @@ namespace Garvirix.Views
             base.OnAppearing();
             App.AddMenuItems(this);
             VersionText.Text = AppData.Version;
+            // While invitations wait, the monitor's "NewInvite" brings their prompt (OnDisappearing drops it).
+            MessagingCenter.Subscribe<object, Guid>(App.Messaging, "NewInvite", (s, id) => Device.BeginInvokeOnMainThread(() => RefreshProvider.RequestInvitations()));
             var user = await UserProvider.GetCurrentUser();
 
             // Registers again when there is no stored token, no stored user, or the stored user

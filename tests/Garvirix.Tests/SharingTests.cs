@@ -1,0 +1,302 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Garvirix.Providers;
+using SkiaSharp;
+using StandIn;
+using Xunit;
+
+namespace Garvirix.Tests
+{
+    /// <summary>Collaborators, invitations and friends (issue 7): the app's user against a second account on the same server.</summary>
+    public class SharingTests : AppTest
+    {
+        public SharingTests(ServerFixture server) : base(server) { }
+
+        static readonly HttpClient Http = new HttpClient();
+        static string NewEmail(string who) => $"{who}{Guid.NewGuid():N}@x.org";
+
+        // The second user's actions, through the server's HTTP API (server-api.md); fails the test on success:false.
+        JsonNode Api(string token, string method, string path, object body = null)
+        {
+            var req = new HttpRequestMessage(new HttpMethod(method), Server.Url + path);
+            if (token != null) req.Headers.TryAddWithoutValidation("Authorization", "JWT " + token);
+            req.Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body));
+            var reply = JsonNode.Parse(Http.Send(req).Content.ReadAsStringAsync().Result);
+            Assert.True((bool)reply["success"], path + " " + reply.ToJsonString());
+            return reply["data"];
+        }
+
+        string NewUser(string first, string last, string email, string phone = "5550000000") =>
+            (string)Api(null, "POST", "auth/signup", new { firstName = first, lastName = last, email, phone, password = "secret1" })["token"];
+
+        string TokenOf(string email)
+        {
+            lock (Server.Store) return Server.Store.Tokens.First(t => Server.Store.UserById(t.Value)?.Email == email).Key;
+        }
+
+        Guid NewAlbum(string token, string name)
+        {
+            var id = Guid.NewGuid();
+            Api(token, "POST", "albums/create", new { albumId = id, name, permission = "friends", collaborative = false });
+            return id;
+        }
+
+        Guid Upload(string token, Guid albumId)
+        {
+            var id = Guid.NewGuid();
+            Api(token, "POST", "images/upload", new MultipartFormDataContent {
+                { new StringContent(id.ToString()), "imageId" }, { new StringContent(albumId.ToString()), "albumId" },
+                { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } });
+            return id;
+        }
+
+        void Invite(string ownerToken, Guid albumId, string email) =>
+            Api(ownerToken, "POST", "collaborators/inviteEmail", new { name = "", email, albumId });
+
+        void Accept(string token, Guid albumId) =>
+            Api(token, "GET", "collaborators/accept/" + Api(token, "GET", "collaborators/myInvitations?all=yes").AsArray()
+                .First(i => (string)i["albumid"] == albumId.ToString() && (string)i["status"] == "invited")["collaboratorId"]);
+
+        static byte[] Jpeg()
+        {
+            using var bmp = new SKBitmap(64, 48);
+            bmp.Erase(SKColors.Teal);
+            using var img = SKImage.FromBitmap(bmp);
+            return img.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray();
+        }
+
+        void Contacts() => File.WriteAllText(Path.Combine(Device, "contacts.json"),
+            "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"],\"Emails\":[\"bo@x.org\"]}," +
+            "{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0200\"],\"Emails\":[\"cy@x.org\"]}]");
+
+        // Creates the album on the album list and opens its grid; returns its id as the server knows it.
+        Guid MakeAlbum(string name)
+        {
+            Do("tap My Albums", "tap Add Album", "type Album Name " + name, "tap Save To Albums");
+            Launcher.WaitFor("Label: " + name);
+            Do("tap " + name);
+            lock (Server.Store) return Server.Store.Albums.Last(a => a.Name == name).Id;
+        }
+
+        GarvirixServer.Store.Collaborator Record(Guid albumId, string email)
+        {
+            lock (Server.Store) return Server.Store.Collaborators.Single(c => c.AlbumId == albumId && c.Email == email);
+        }
+
+        [Fact]
+        public void J20_InviteCollaboratorByEmail()
+        {
+            Start();
+            Contacts();
+            SignUp(NewEmail("ann"));
+            var albumId = MakeAlbum("Trip");
+            Do("tap settings.png", "tap Invite Collaborators");
+            var screen = Do("tap Allow");
+            Assert.Contains("bo@x.org", screen);
+            Assert.Contains("cy@x.org", screen);
+            screen = Do("type Name or Email cy");
+            Assert.Contains("cy@x.org", screen);
+            Assert.DoesNotContain("bo@x.org", screen);
+
+            var zed = NewEmail("zed");
+            Assert.Contains("Label: " + zed, Do("type Name or Email " + zed));
+            Assert.Contains("Alert: Sent / Invite Has Been Emailed!", Do("tap Invite"));
+            Assert.Equal("invited", Record(albumId, zed).Status);
+            Assert.Contains(Server.Store.Outbox, m => m.StartsWith(zed));
+            Assert.Contains("Label: " + zed, Do("tap OK"));
+            Assert.Contains("This album is collaborative", Do("back"));
+
+            Do("tap settings.png");
+            Launcher.WaitFor(zed);
+            Do("tap Invite Collaborators", "type Name or Email " + zed);
+            Assert.Contains($"Confirm: Heads Up / You've Already Invited {zed} [Resend]", Do("tap Invite"));
+            Do("tap Cancel");
+        }
+
+        [Fact]
+        public void J31_AcceptInvitationSharesAlbumBothWays()
+        {
+            var owner = NewUser("Cy", "Dee", NewEmail("cy"));
+            var albumId = NewAlbum(owner, "Beach");
+            Upload(owner, albumId);
+            var bo = NewEmail("bo");
+            Invite(owner, albumId, bo);
+
+            Start();
+            SignUp(bo);
+            Do("tap My Albums", "tap refresh.png");
+            Assert.Contains("Confirm: Invite / Cy Dee Shared Album \"Beach\" [Accept] [Decline]", Launcher.WaitFor("Confirm: Invite"));
+            Do("tap Accept");
+            var screen = Launcher.WaitFor("Label: Beach");
+            Assert.Contains("Label: Shared With Me", screen);
+            Assert.Equal("accepted", Record(albumId, bo).Status);
+            Assert.Single(Do("tap Beach").Split('\n'), l => l.StartsWith("Image: StreamImageSource"));
+
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Device, "DCIM")).FullName, "mine.jpg"), Jpeg());
+            Do("tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap mine.jpg");
+            Until(() => Api(owner, "POST", "images/since", new { sinceDate = "1970-01-01T00:00:00Z", albumid = albumId }).AsArray().Count == 2);
+        }
+
+        static void Until(Func<bool> done)
+        {
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!done()) { Assert.True(DateTime.UtcNow < end, "timed out"); System.Threading.Thread.Sleep(100); }
+        }
+
+        [Fact]
+        public void J40_WaitingInvitationPromptsOnHome_DeclineAddsNothing()
+        {
+            var owner = NewUser("Cy", "Dee", NewEmail("cy"));
+            var albumId = NewAlbum(owner, "Beach");
+            var bo = NewEmail("bo");
+            Invite(owner, albumId, bo);
+            Start();
+            Assert.DoesNotContain("Confirm:", SignUp(bo));
+
+            // What RefreshInvites keeps while invitations wait (e.g. fetched while the app was in the background).
+            var waiting = Api(TokenOf(bo), "GET", "collaborators/myInvitations?all=yes").ToJsonString();
+            RefreshProvider.MyInvitations.AddRange(Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Invite[]>(waiting));
+            Assert.Contains("Confirm: Invite / Cy Dee Shared Album \"Beach\"", Launcher.WaitFor("Confirm: Invite"));
+
+            Do("tap Decline");
+            Assert.Equal("declined", Record(albumId, bo).Status);
+            Assert.DoesNotContain("Shared With Me", Do("tap My Albums"));
+            Assert.Empty(Api(owner, "GET", "collaborators/getMyAlbumCollaborators/" + albumId).AsArray());
+        }
+
+        [Fact]
+        public void J19_OwnerRemovesMemberAndCancelsInvite()
+        {
+            var ownerDevice = Device;
+            var ann = NewEmail("ann");
+            Start();
+            SignUp(ann);
+            var albumId = MakeAlbum("Trip");
+            var bo = NewEmail("bo");
+            var boToken = NewUser("Bo", "Ray", bo);
+            var zed = NewEmail("zed");
+            Invite(TokenOf(ann), albumId, bo);
+            Invite(TokenOf(ann), albumId, zed);
+            Accept(boToken, albumId);
+
+            // The member's phone has the album.
+            Environment.SetEnvironmentVariable("GARVIRIX_DEVICE", Device + "-bo");
+            Start();
+            Do("type Email " + bo, "type Password secret1", "tap Login");
+            Launcher.WaitFor("== HomePage");
+            Assert.Contains("Label: Trip", Do("tap My Albums"));
+
+            Environment.SetEnvironmentVariable("GARVIRIX_DEVICE", ownerDevice);
+            Start();
+            Do("tap My Albums", "tap Trip", "tap settings.png");
+            var screen = Launcher.WaitFor(zed);
+            Assert.Contains("Label: Bo Ray", screen);
+            Assert.Contains("Label: " + DateTime.Now.ToString("D"), screen);
+
+            Assert.Contains("Confirm: Are you sure you want to remove Bo Ray", Do("tap Remove"));
+            screen = Do("tap OK");
+            Assert.Contains("Alert: Removed Collaborator", screen);
+            Assert.DoesNotContain("Bo Ray", screen);
+            Do("tap OK");
+            Assert.Contains($"Confirm: Are you sure you want to cancel invite for {zed}", Do("tap Cancel"));
+            screen = Do("tap OK");
+            Assert.Contains("Alert: Removed Collaborator", screen);
+            Assert.DoesNotContain(zed, screen);
+            Do("tap OK");
+            Assert.Equal("deleted", Record(albumId, bo).Status);
+            Assert.Equal("deleted", Record(albumId, zed).Status);
+            Assert.False(Server.Store.AlbumById(albumId).Collaborative);
+            Assert.DoesNotContain("This album is collaborative", Do("back"));
+
+            // At the member's next refresh (the start) the album is gone.
+            Environment.SetEnvironmentVariable("GARVIRIX_DEVICE", Device + "-bo");
+            Start();
+            Assert.DoesNotContain("Trip", Do("tap My Albums"));
+        }
+
+        [Fact]
+        public void J16_MemberLeavesOwnersListDropsThem()
+        {
+            var ann = NewEmail("ann");
+            Start();
+            SignUp(ann);
+            var albumId = MakeAlbum("Trip");
+            var bo = NewEmail("bo");
+            var boToken = NewUser("Bo", "Ray", bo);
+            Invite(TokenOf(ann), albumId, bo);
+            Accept(boToken, albumId);
+            Do("tap settings.png");
+            Assert.Contains("Label: Bo Ray", Launcher.WaitFor("Bo Ray"));
+            Do("back");
+
+            Api(boToken, "GET", "collaborators/leaveAlbum/" + albumId);
+            Assert.DoesNotContain("Bo Ray", Do("tap settings.png"));
+        }
+
+        [Fact]
+        public void J32_FriendsAlbumsOpenInTheSlideshow()
+        {
+            var me = NewEmail("ann");
+            Start();
+            SignUp(me);
+            var screen = Do("open FriendsPage");
+            Assert.Contains("You don't have any friends yet!", screen);
+            Assert.Contains("Button: Invite Some!", screen);
+            Do("back");
+
+            var friend = NewUser("Cy", "Dee", NewEmail("cy"));
+            var albumId = NewAlbum(friend, "Beach");
+            var pictures = new[] { Upload(friend, albumId), Upload(friend, albumId) };
+            Api(friend, "POST", "relationships/inviteEmail", new { email = me });
+            screen = Do("open FriendsPage");
+            Assert.Contains("Label: Cy Dee / Beach", screen);
+            Assert.Contains($"Images/thumb/{pictures[0]}", screen);
+            screen = Do("tap Cy Dee / Beach");
+            Assert.Contains(pictures, p => screen.Contains($"Images/phone/{p}"));
+        }
+
+        [Fact]
+        public void J33_FriendsListAndInviteByEmail()
+        {
+            var me = NewEmail("ann");
+            Start();
+            Contacts();
+            SignUp(me);
+            Api(NewUser("Cy", "Dee", NewEmail("cy")), "POST", "relationships/inviteEmail", new { email = me });
+            var screen = Do("open FriendsListPage");
+            Assert.Contains("Label: Cy\n  Label: Dee", screen);
+
+            var eve = NewEmail("eve");
+            NewUser("Eve", "Ng", eve);
+            Do("tap Invite Friends");
+            Assert.Contains("bo@x.org", Do("tap Allow"));
+            Do("type Name or Email " + eve);
+            Assert.Contains("Alert: Sent / Invite Has Been Emailed!", Do("tap Invite"));
+            Assert.Contains("Label: Eve\n  Label: Ng", Do("tap OK"));
+        }
+
+        [Fact]
+        public void J34_InviteFriendByPhone()
+        {
+            var digits = "555" + Random.Shared.Next(1000000, 9999999);
+            var phone = $"({digits[..3]}) {digits[3..6]}-{digits[6..]}";
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Device).FullName, "contacts.json"),
+                "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"]}," +
+                $"{{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0300\",\"{phone}\"]}}]");
+            NewUser("Cy", "Dee", NewEmail("cy"), digits);
+            Start();
+            SignUp(NewEmail("ann"));
+            Do("open FriendsPage", "tap Invite Some!", "tap Allow");
+            var screen = Do("type Contact Name " + digits[3..]);
+            Assert.Contains("Cy Dee", screen);
+            Assert.DoesNotContain("Bo Ray", screen);
+            Assert.Contains($"ActionSheet: Select a phone number [555 0300] [{phone}] [Cancel]", Do("tap Cy Dee", "tap Invite"));
+            Assert.Contains("Success: Invite sent", Do("tap " + phone));
+            Assert.Contains("Label: Cy\n  Label: Dee", Do("open FriendsListPage"));
+        }
+    }
+}
