@@ -113,6 +113,7 @@ namespace Garvirix
             else
                 App.Active = true;
 
+            MessagingCenter.Subscribe<object, string>(App.Messaging, "NewNotification", (s, msg) => DisplayNotification(msg));
             NotificationProvider.RegisterUser();
             RefreshProvider.startMonitor();
 
@@ -152,6 +153,7 @@ namespace Garvirix
             // Event handlers are attached here and only once per start, guarded by Active. Each
             // extra call would attach another set of handlers.
             HandleNotifications();
+            MessagingCenter.Subscribe<object, string>(App.Messaging, "NewNotification", (s, msg) => DisplayNotification(msg));
 			NotificationProvider.RegisterUser();
 
 			if (!String.IsNullOrEmpty(Garvirix.Helpers.Settings.Token))

@@ -133,6 +133,7 @@ namespace StandIn
                     foreach (var t in p.ToolbarItems)
                     {
                         var name = string.IsNullOrEmpty(t.Text) ? ImageName(t.IconImageSource) : t.Text;
+                        if (!string.IsNullOrEmpty(t.Text) && t.IconImageSource != null) name += " [" + ImageName(t.IconImageSource) + "]"; // Android shows the icon
                         items.Add(new Item { Line = "Toolbar: " + name, Keys = new[] { t.Text, ImageName(t.IconImageSource) }, Target = t });
                     }
             return items;

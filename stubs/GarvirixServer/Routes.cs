@@ -397,6 +397,7 @@ static class Routes {
 			var d = s.Devices.FirstOrDefault(d => d.UserId == r.Me.Id && d.Token == t);
 			if (d == null) s.Devices.Add(d = new Device { UserId = r.Me.Id, Token = t });
 			d.Platform = platform ?? d.Platform; d.Arn = arn ?? d.Arn; d.Updated = s.Now();
+			s.Print($"DEVICE {r.Me.Email} {d.Platform ?? "-"} {t} {d.Arn ?? "-"}");
 			return null;
 		}
 		Api("POST", "pushNotificationDevices/create", r => Register(r, r.Str("Platform"), r.Str("DeviceArn")));

@@ -346,7 +346,7 @@ namespace Garvirix.Providers
             }
             else
             {
-                notification.NotificationId = new Guid();
+                notification.NotificationId = Guid.NewGuid();
             }
 
 
