@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using StandIn;
+using Xunit;
+
+namespace Garvirix.Tests
+{
+    /// <summary>Account and shell jobs J1-J8: start-up routing, password reset, sign-up checks, Facebook, side menu, log out, Home.</summary>
+    public class ShellTests : AppTest
+    {
+        public ShellTests(ServerFixture server) : base(server) { }
+
+        static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
+
+        bool Until(Func<bool> condition) => SpinWait.SpinUntil(() => { lock (Server.Store) return condition(); }, TimeSpan.FromSeconds(20));
+
+        [Fact]
+        public void RestartWithStoredTokenOpensHomeAndRefreshesInBackground()
+        {
+            Start();
+            var email = NewEmail();
+            SignUp(email);
+            Func<bool> refreshed = () => Server.Store.ClientLog.Any(l => l.Contains(email) && l.Contains("RefreshInvites"));
+            lock (Server.Store) Assert.False(refreshed());
+            Assert.Contains("== HomePage", Start());
+            Assert.Contains("== HomePage", Do("back"));
+            Assert.True(Until(refreshed));
+        }
+
+        [Fact]
+        public void ResetForgottenPasswordOnLoginPage()
+        {
+            Start();
+            var email = NewEmail();
+            SignUp(email, "oldpass1");
+            Do("tap Menu", "tap Log Out", "tap Forgot Password?", "type Email " + email);
+            Assert.Contains("Your Reset Code has been emailed.", Do("tap Request Reset Code"));
+            string code;
+            lock (Server.Store) code = Server.Store.Outbox.Last(m => m.StartsWith(email)).Split(' ').Last();
+            Assert.Contains("Error: Invalid Auth Code", Do("tap Reset Password"));
+            Do("type Reset Code " + code, "type New Password newpass1", "type Verify Password other");
+            Assert.Contains("Error: Passwords Must Match", Do("tap Reset Password"));
+            Do("type Verify Password newpass1");
+            Assert.Contains("Success: Success!", Do("tap Reset Password"));
+            Do("type Email " + email, "type Password newpass1", "tap Login");
+            Assert.Contains("== HomePage", Launcher.WaitFor("== HomePage"));
+        }
+
+        [Fact]
+        public void ForgotpwdPageChecksEmailAndSendsRequest()
+        {
+            Start();
+            var email = NewEmail();
+            SignUp(email);
+            Do("tap Menu", "tap Log Out", "open ForgotpwdPage");
+            Assert.Contains("Alert: Validation Error / Email must be filled out correctly", Do("tap Send Recovery Email"));
+            var screen = Do("tap OK", "type Email " + email, "tap Send Recovery Email");
+            Assert.Contains("== LoginPage", screen);
+            lock (Server.Store) Assert.Contains(Server.Store.Outbox, m => m.StartsWith(email) && m.Contains("reset code"));
+        }
+
+        [Fact]
+        public void SignUpChecksItsFields()
+        {
+            Start();
+            var taken = NewEmail();
+            SignUp(taken);
+            Do("tap Menu", "tap Log Out", "tap Sign up");
+            Assert.Contains("Alert: Validation Error / All fields must be filled out correctly", Do("tap Sign Up"));
+            Do("tap OK", "type First Name Cy", "type Last Name Do", "type Email a@b", "type Phone 5559876543", "type Password secret1");
+            Assert.Contains("Alert: Validation Error / Invalid Email Format", Do("tap Sign Up"));
+            Do("tap OK", "type Email " + taken, "type Phone 12345");
+            Assert.Contains("Alert: Validation Error / Invalid Phone Number", Do("tap Sign Up"));
+            Do("tap OK", "type Phone 5559876543");
+            Assert.Contains("Alert: Validation Error / Email Already Exists", Do("tap Sign Up"));
+            lock (Server.Store) Assert.Single(Server.Store.Users, u => u.Email == taken);
+        }
+
+        [Fact]
+        public void FacebookSignUpThenLogsStraightIn()
+        {
+            var store = Server.Store;
+            lock (store) store.Users.RemoveAll(u => u.FacebookId == store.FbId);
+            Start();
+            var screen = Do("tap Login/Signup with Facebook");
+            Assert.Contains("== FacebookSiginup", screen);
+            Assert.Contains("Label: Thank You! One Last Step", screen);
+            Do("type Please Enter Your Phone Number 5551112222", "tap Sign up");
+            Assert.Contains("== HomePage", Launcher.WaitFor("== HomePage"));
+            lock (store) Assert.Equal("5551112222", store.Users.Single(u => u.FacebookId == store.FbId).Phone);
+            Do("tap Menu", "tap Log Out", "tap Login/Signup with Facebook");
+            Assert.Contains("== HomePage", Launcher.WaitFor("== HomePage"));
+        }
+
+        [Fact]
+        public void SideMenuOpensOnEachPageAndItsItemsOpenTheirPages()
+        {
+            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
+            File.WriteAllBytes(Path.Combine(Device, "DCIM", "one.jpg"), GarvirixServer.Store.DefaultJpg);
+            Start();
+            SignUp(NewEmail());
+            Assert.Contains("Button: My Profile", Do("tap Menu"));
+            var profile = Do("tap My Profile");
+            Assert.Contains("== ProfilePage", profile);
+            Assert.Contains("Image: https://images.example/defaults/default.jpg", profile);
+            Do("back", "tap Menu");
+            Assert.Contains("== MyNotifications", Do("tap Notifications"));
+            Do("back", "tap My Albums");
+            Assert.Contains("Button: Log Out", Do("tap Menu"));
+            Assert.Contains("== HomePage", Do("tap Home"));
+            Do("tap My Favorites");
+            Assert.Contains("Button: Log Out", Do("tap Menu"));
+            Do("tap Home", "tap My Albums", "tap Add Album", "type Album Name Trip", "tap Save To Albums", "tap Trip");
+            Assert.Contains("Button: Log Out", Do("tap Menu"));
+            Do("tap Menu", "tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap one.jpg");
+            Assert.Contains("== AlbumSlideshowPage", Do("tap StreamImageSource"));
+            Assert.Contains("Button: Log Out", Do("tap Menu"));
+            Assert.Contains("== HomePage", Do("tap Home"));
+        }
+
+        [Fact]
+        public void LogOutReplacesStackAndRestartOpensLogin()
+        {
+            Start();
+            SignUp(NewEmail());
+            Do("tap My Albums");
+            Assert.Contains("== LoginPage", Do("tap Menu", "tap Log Out", "back"));
+            Assert.Contains("== LoginPage", Start());
+        }
+
+        [Fact]
+        public void HomeShowsVersionReadsConfigAndOpensAlbumsAndFavorites()
+        {
+            Start();
+            App.inAppPurchaseEnabled = true;
+            var screen = SignUp(NewEmail());
+            Assert.Contains("Label: 1.0", screen);
+            Assert.True(SpinWait.SpinUntil(() => !App.inAppPurchaseEnabled, TimeSpan.FromSeconds(20)));
+            Assert.Contains("== AlbumListPage", Do("tap My Albums"));
+            Assert.Contains("== FavoritesPage", Do("back", "tap My Favorites"));
+        }
+    }
+}
