@@ -129,12 +129,16 @@ namespace StandIn
             if (page == null) return items;
             Walk(page, items, "", null);
             for (Element e = page; e != null; e = e.Parent)
+            {
+                if (e is FlyoutPage f) // the action bar's drawer toggle
+                    items.Add(new Item { Line = "Toolbar: Drawer", Keys = new[] { "Drawer" }, Target = f });
                 if (e is Page p)
                     foreach (var t in p.ToolbarItems)
                     {
                         var name = string.IsNullOrEmpty(t.Text) ? ImageName(t.IconImageSource) : t.Text;
                         items.Add(new Item { Line = "Toolbar: " + name, Keys = new[] { t.Text, ImageName(t.IconImageSource) }, Target = t });
                     }
+            }
             return items;
         }
 
@@ -229,6 +233,7 @@ namespace StandIn
             if (Screen.Answer(text)) return;
             var item = Find(text, n, i => true) ?? throw new ArgumentException("nothing to tap: " + text);
             if (item.Target is ToolbarItem t) { if (t.IsEnabled) ((IMenuItemController)t).Activate(); return; }
+            if (item.Target is FlyoutPage f) { f.IsPresented = !f.IsPresented; return; }
             if (item.Target is VisualElement ve && !Enabled(ve)) return;
             switch (item.Target)
             {

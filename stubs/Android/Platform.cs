@@ -96,6 +96,7 @@ namespace StandIn
                 while (true)
                 {
                     if (page is NavigationPage n && n.CurrentPage != null) page = n.CurrentPage;
+                    else if (page is FlyoutPage fo && fo.IsPresented && fo.Flyout != null) page = fo.Flyout;
                     else if (page is FlyoutPage f && f.Detail != null) page = f.Detail;
                     else if (page is TabbedPage t && t.CurrentPage != null) page = t.CurrentPage;
                     else if (page is CarouselPage c && c.CurrentPage != null) page = c.CurrentPage;

@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Garvirix.Tests
 {
-    /// <summary>Account and shell jobs J1-J8: start-up routing, password reset, sign-up checks, Facebook, side menu, log out, Home.</summary>
+    /// <summary>Account and shell jobs J1-J8, J30, J43-J46: start-up routing, password reset, sign-up checks, Facebook, side menu, log out,
+    /// Home, profile, diagnostics, beta gate, master-detail root, under-construction page.</summary>
     public class ShellTests : AppTest
     {
         public ShellTests(ServerFixture server) : base(server) { }
@@ -140,6 +141,87 @@ namespace Garvirix.Tests
             Assert.True(SpinWait.SpinUntil(() => !App.inAppPurchaseEnabled, TimeSpan.FromSeconds(20)));
             Assert.Contains("== AlbumListPage", Do("tap My Albums"));
             Assert.Contains("== FavoritesPage", Do("back", "tap My Favorites"));
+        }
+
+        [Fact]
+        public void EditProfileSavesFieldsPasswordAndAvatar()
+        {
+            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
+            File.WriteAllBytes(Path.Combine(Device, "DCIM", "me.jpg"), GarvirixServer.Store.DefaultJpg);
+            Start();
+            var email = NewEmail();
+            SignUp(email);
+            var screen = Do("tap Menu", "tap My Profile");
+            Assert.Contains("Entry[First Name]: Ann", screen);
+            Assert.Contains("Entry[Email]: " + email, screen);
+            var changed = NewEmail();
+            Do("type First Name Bob", "type Last Name Ray", "type Email " + changed, "type Phone 5559998888",
+                "type Password newpass1", "type Confirm Password newpass1");
+            Do("tap AddPhoto.png", "tap Allow", "tap Allow", "tap Add From Library", "tap me.jpg");
+            Assert.Contains("Success: Profile Succesfully Updated", Do("tap Save"));
+            lock (Server.Store)
+            {
+                var u = Server.Store.Users.Single(x => x.Email == changed);
+                Assert.Equal(("Bob", "Ray", "5559998888"), (u.First, u.Last, u.Phone));
+                Assert.NotNull(u.Avatar);
+            }
+            Assert.Contains("users/icon/", Do("back", "tap Menu", "tap My Profile"));
+            Do("back", "tap Menu", "tap Log Out", "type Email " + changed, "type Password newpass1", "tap Login");
+            Assert.Contains("== HomePage", Launcher.WaitFor("== HomePage"));
+        }
+
+        [Fact]
+        public void EditProfileRefusesPasswordsThatDiffer()
+        {
+            Start();
+            var email = NewEmail();
+            SignUp(email);
+            string hash;
+            lock (Server.Store) hash = Server.Store.Users.Single(u => u.Email == email).Hash;
+            Do("tap Menu", "tap My Profile", "type Password newpass1", "type Confirm Password other");
+            Assert.Contains("Alert: Heads Up / Please make sure your passwords match", Do("tap Save"));
+            lock (Server.Store) Assert.Equal(hash, Server.Store.Users.Single(u => u.Email == email).Hash);
+        }
+
+        [Fact]
+        public void DiagnosticsReachServerLogAndAppCenterLog()
+        {
+            int before;
+            lock (Server.Store) before = Server.Store.ClientLog.Count;
+            Start();
+            SignUp(NewEmail());
+            Do("pause", "resume");
+            Func<string, bool> logged = e => Server.Store.ClientLog.Skip(before).Any(l => l.Contains(e));
+            Assert.True(Until(() => logged("OnSleep") && logged("OnResume") && logged("OnTokenRefresh")));
+            Assert.Contains("Start Analytics, Crashes", File.ReadAllText(Path.Combine(Device, "files", "appcenter.log")));
+        }
+
+        [Fact]
+        public void BetaGateLetsStoryOrEmptyThrough()
+        {
+            Start();
+            Assert.Contains("== LoginPage", Do("open BetaLoginPage", "tap JOIN BETA"));
+            Do("open BetaLoginPage", "type Enter Beta Code nope");
+            Assert.Contains("Alert: Error / Sorry Invalid Beta Code", Do("tap JOIN BETA"));
+            Assert.Contains("== LoginPage", Do("tap OK", "type Enter Beta Code StOry", "tap JOIN BETA"));
+        }
+
+        [Fact]
+        public void RootHomeButtonOpensHome()
+        {
+            Start();
+            SignUp(NewEmail());
+            Assert.Contains("Button: Home", Do("open Root", "tap Drawer"));
+            Assert.Contains("== HomePage", Do("tap Home"));
+        }
+
+        [Fact]
+        public void UnderConstructionGoHomeOpensHome()
+        {
+            Start();
+            SignUp(NewEmail());
+            Assert.Contains("Label: You don't have any friends yet!", Do("open UnderConstructionPage"));
+            Assert.Contains("== HomePage", Do("tap Go Home"));
         }
     }
 }
