@@ -129,6 +129,9 @@ namespace StandIn
             if (page == null) return items;
             Walk(page, items, "", null);
             for (Element e = page; e != null; e = e.Parent)
+            {
+                if (e is FlyoutPage f) // the action bar's drawer toggle
+                    items.Add(new Item { Line = "Toolbar: Drawer", Keys = new[] { "Drawer" }, Target = f });
                 if (e is Page p)
                     foreach (var t in p.ToolbarItems)
                     {
@@ -136,6 +139,7 @@ namespace StandIn
                         if (!string.IsNullOrEmpty(t.Text) && t.IconImageSource != null) name += " [" + ImageName(t.IconImageSource) + "]"; // Android shows the icon
                         items.Add(new Item { Line = "Toolbar: " + name, Keys = new[] { t.Text, ImageName(t.IconImageSource) }, Target = t });
                     }
+            }
             return items;
         }
 
@@ -230,6 +234,7 @@ namespace StandIn
             if (Screen.Answer(text)) return;
             var item = Find(text, n, i => true) ?? throw new ArgumentException("nothing to tap: " + text);
             if (item.Target is ToolbarItem t) { if (t.IsEnabled) ((IMenuItemController)t).Activate(); return; }
+            if (item.Target is FlyoutPage f) { f.IsPresented = !f.IsPresented; return; }
             if (item.Target is VisualElement ve && !Enabled(ve)) return;
             switch (item.Target)
             {
