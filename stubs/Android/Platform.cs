@@ -175,7 +175,7 @@ namespace StandIn
             public void OpenUriAction(Uri uri) => Screen.Show("Browser: " + uri);
             public void QuitApplication() { }
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromException<Stream>(new NotSupportedException("no image loading on the text screen"));
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
 
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
             {
@@ -193,6 +193,18 @@ namespace StandIn
                 if (!double.IsInfinity(widthConstraint)) w = Math.Min(w, widthConstraint);
                 return new SizeRequest(new Size(w, h));
             }
+        }
+
+        // The app's isolated storage (UriImageSource's cache store) is the device folder's files/.
+        sealed class Store : IIsolatedStorageFile
+        {
+            static string P(string path) => Path.Combine(DeviceFolder.Files, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(P(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(P(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
         }
 
         internal sealed class Phone : DeviceInfo

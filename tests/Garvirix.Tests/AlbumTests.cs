@@ -1,0 +1,291 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Garvirix.Controls;
+using Garvirix.ViewModels;
+using SkiaSharp;
+using StandIn;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Garvirix.Tests
+{
+    public class AlbumTests : AppTest
+    {
+        public AlbumTests(ServerFixture server) : base(server) { }
+
+        // ---- helpers ----
+
+        /// <summary>Another account (or the app user's own) acting through the server's HTTP API.</summary>
+        class Api
+        {
+            readonly HttpClient http = new HttpClient();
+            public readonly string Email;
+            public Api(string url, string email, bool signUp)
+            {
+                Email = email;
+                http.BaseAddress = new Uri(url);
+                var d = signUp
+                    ? Call("POST", "auth/signup", new { firstName = "Bob", lastName = "Roe", username = email, email, phone = "5559876543", password = "secret1" })
+                    : Call("POST", "auth/login", new { username = email, password = "secret1" });
+                http.DefaultRequestHeaders.Add("Authorization", "JWT " + (string)d["token"]);
+            }
+            public JsonNode Call(string method, string path, object body = null)
+            {
+                var req = new HttpRequestMessage(new HttpMethod(method), path) { Content = body == null ? null : JsonContent.Create(body) };
+                var reply = JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
+                Assert.True((bool)reply["success"], path + ": " + reply.ToJsonString());
+                return reply["data"];
+            }
+            public Guid Album(string name)
+            {
+                var id = Guid.NewGuid();
+                Call("POST", "albums/create", new { albumId = id, name, collaborative = false, permission = "friends", createdAt = DateTime.UtcNow });
+                return id;
+            }
+            /// <summary>Invites `other` to the album and lets `other` accept.</summary>
+            public void Share(Guid album, Api other)
+            {
+                Call("POST", "collaborators/inviteEmail", new { albumId = album, email = other.Email, name = "friend" });
+                var invite = other.Call("GET", "collaborators/myInvitations?all=yes").AsArray().First(i => (Guid)i["albumid"] == album);
+                other.Call("GET", "collaborators/accept/" + (string)invite["collaboratorId"]);
+            }
+            public Guid Upload(Guid album)
+            {
+                var id = Guid.NewGuid();
+                var form = new MultipartFormDataContent { { new StringContent(id.ToString()), "imageId" }, { new StringContent(album.ToString()), "albumId" },
+                    { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } };
+                var reply = JsonNode.Parse(http.PostAsync("images/upload", form).Result.Content.ReadAsStringAsync().Result);
+                Assert.True((bool)reply["success"], reply.ToJsonString());
+                return id;
+            }
+        }
+
+        static byte[] Jpeg()
+        {
+            using var bmp = new SKBitmap(320, 240);
+            bmp.Erase(new SKColor(30, 120, 200));
+            using var img = SKImage.FromBitmap(bmp);
+            return img.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray();
+        }
+
+        static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
+
+        /// <summary>Signs up the app user in the app and returns the same account on the API.</summary>
+        Api SignUpAnn()
+        {
+            Start();
+            var email = NewEmail();
+            SignUp(email);
+            return new Api(Server.Url, email, false);
+        }
+
+        /// <summary>Logs the app user in (a full sync runs) and opens My Albums.</summary>
+        string LogInToAlbums(string email)
+        {
+            Start();
+            Do("type Email " + email, "type Password secret1", "tap Login");
+            Launcher.WaitFor("== HomePage");
+            return Do("tap My Albums");
+        }
+
+        /// <summary>The album list's long press (MR.Gestures, never delivered): the call its handler makes.</summary>
+        static void AddLongPress() => Screen.AddCommand("longpress", title =>
+        {
+            var vm = (AlbumListPageViewModel)HeadlessPlatform.CurrentPage.BindingContext;
+            vm.OnLongPressClicked(vm.MyAlbums.Concat(vm.SharedByMe).Concat(vm.SharedAlbums).First(a => a.Title == title));
+        });
+
+        string CreateAlbum(string name)
+        {
+            Do("tap My Albums", "tap Add Album", "type Album Name " + name);
+            return Do("tap Save To Albums");
+        }
+
+        GarvirixServer.Store.Album ServerAlbum(string name) { lock (Server.Store) return Server.Store.Albums.LastOrDefault(a => a.Name == name); }
+
+        static int Pos(string screen, string line) { var i = screen.IndexOf(line); Assert.True(i >= 0, line + " not in\n" + screen); return i; }
+
+        // ---- jobs ----
+
+        [Fact] // J10
+        public void CreateAlbum_EmptyNameRefused_NamedAlbumOnListAndServer()
+        {
+            var ann = SignUpAnn();
+            Do("tap My Albums", "tap Add Album");
+            Assert.Contains("You must name your album", Do("tap Save To Albums"));
+            Do("type Album Name Holidays");
+            var screen = Do("tap Save To Albums");
+            Assert.Contains("== AlbumListPage", screen);
+            Assert.True(Pos(screen, "Label: Holidays") < Pos(screen, "Button: Add Album"));
+            var a = ServerAlbum("Holidays");
+            Assert.NotNull(a);
+            lock (Server.Store) Assert.Equal(Server.Store.UserByEmail(ann.Email).Id, a.OwnerId);
+        }
+
+        [Fact] // J9, J11
+        public void BrowseAlbums_SectionsAndGrids()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            var bob = new Api(Server.Url, NewEmail(), true);
+            ann.Album("Mine");
+            ann.Share(ann.Album("Ours"), bob);
+            var bobs = bob.Album("Bobs");
+            bob.Share(bobs, ann);
+            var pic = bob.Upload(bobs);
+            var screen = LogInToAlbums(ann.Email);
+            Assert.True(Pos(screen, "Label: My Albums") < Pos(screen, "Label: Mine"));
+            Assert.True(Pos(screen, "Label: Mine") < Pos(screen, "Button: Add Album"));
+            Assert.True(Pos(screen, "Button: Add Album") < Pos(screen, "Label: Shared By Me"));
+            Assert.True(Pos(screen, "Label: Shared By Me") < Pos(screen, "Label: Ours"));
+            Assert.True(Pos(screen, "Label: Ours") < Pos(screen, "Label: Shared With Me"));
+            Assert.True(Pos(screen, "Label: Shared With Me") < Pos(screen, "Label: Bobs"));
+
+            screen = Do("tap Mine");
+            Assert.Contains("== AlbumPictureGridPage \"Mine\"", screen);
+            Assert.Contains("Image: settings.png", screen);
+            Assert.DoesNotContain("leave.png", screen);
+            Assert.DoesNotContain("This album is collaborative", screen);
+
+            Do("back");
+            screen = Do("tap Bobs");
+            Assert.Contains("== AlbumPictureGridPage \"Bobs\"", screen);
+            Assert.True(Pos(screen, "Image: https://images.example/Images/thumb/" + pic) < Pos(screen, "Button: Add Photo"));
+            Assert.Contains("Image: leave.png", screen);
+            Assert.DoesNotContain("settings.png", screen);
+            Assert.Contains("This album is collaborative", screen);
+        }
+
+        [Fact] // J18
+        public void RenameAlbumInSettings()
+        {
+            SignUpAnn();
+            CreateAlbum("Draft");
+            Do("tap Draft", "tap settings.png", "type Draft Final");
+            var screen = Do("tap Save Title");
+            Assert.Contains("== AlbumPictureGridPage \"Final\"", screen);
+            Assert.NotNull(ServerAlbum("Final"));
+            Assert.Contains("Label: Final", Do("back"));
+        }
+
+        /// <summary>The grid's picture tiles (the images before the Add Photo tile).</summary>
+        static string[] Tiles(string screen) => screen.Split('\n').TakeWhile(l => !l.StartsWith("Button: Add Photo")).Where(l => l.StartsWith("Image: ")).ToArray();
+
+        [Fact] // J14
+        public void MakeAlbumCoverFromSlideshowDetails()
+        {
+            SignUpAnn();
+            CreateAlbum("Covers");
+            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
+            File.WriteAllBytes(Path.Combine(Device, "DCIM", "a.jpg"), Jpeg());
+            File.WriteAllBytes(Path.Combine(Device, "DCIM", "b.jpg"), Jpeg());
+            Do("tap Covers", "tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap a.jpg");
+            Assert.Equal(2, Tiles(Do("tap Add Photo", "tap Add From Library", "tap b.jpg")).Length);
+            Launcher.WaitFor("Image: refresh.png"); // the uploads are done
+            Guid second;
+            lock (Server.Store) second = Server.Store.Images.Where(i => i.AlbumId == ServerAlbum("Covers").Id).OrderBy(i => i.Created).Last().Id;
+            Do("tap StreamImageSource 2", "tap icon_3dots.png");
+            Assert.Contains("Updated Cover Image", Do("tap Make Album Cover"));
+            Assert.Equal(second, ServerAlbum("Covers").Cover);
+            Assert.Contains("Label: Covers", Do("back", "back"));
+            var list = (AlbumListPageViewModel)HeadlessPlatform.CurrentPage.BindingContext;
+            Assert.Equal(second, list.MyAlbums.Single().CoverPhoto);
+        }
+
+        [Fact] // J15
+        public void DeleteAlbumFromAlbumOptions_RefusalShowsProblem()
+        {
+            SignUpAnn();
+            CreateAlbum("Old");
+            CreateAlbum("Gone");
+            AddLongPress();
+            Assert.Contains("Album Options [Delete Album] [Cancel]", Do("longpress Old"));
+            Assert.Contains("Are you sure you want to delete", Do("tap Delete Album"));
+            var screen = Do("tap OK");
+            Assert.DoesNotContain("Label: Old", screen);
+            Assert.True(ServerAlbum("Old").Deleted);
+
+            lock (Server.Store) Server.Store.Albums.Remove(ServerAlbum("Gone"));
+            Assert.Contains("We had a problem deleting this album", Do("longpress Gone", "tap Delete Album", "tap OK"));
+        }
+
+        [Fact] // J16
+        public void LeaveSharedAlbumFromGridAndFromAlbumOptions()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            var bob = new Api(Server.Url, NewEmail(), true);
+            var one = bob.Album("LeaveOne"); bob.Share(one, ann);
+            var two = bob.Album("LeaveTwo"); bob.Share(two, ann);
+            LogInToAlbums(ann.Email);
+            Assert.Contains("Are you sure you want to leave the album", Do("tap LeaveOne", "tap leave.png"));
+            var screen = Do("tap OK");
+            Assert.Contains("== AlbumListPage", screen);
+            Assert.DoesNotContain("LeaveOne", screen);
+            AddLongPress();
+            Assert.Contains("Album Options [Leave Album] [Cancel]", Do("longpress LeaveTwo"));
+            Assert.DoesNotContain("LeaveTwo", Do("tap Leave Album", "tap OK"));
+            Assert.DoesNotContain("Shared With Me", Do(""));
+            foreach (var id in new[] { one, two })
+                Assert.Empty(bob.Call("GET", "collaborators/getMyAlbumCollaborators/" + id).AsArray());
+        }
+
+        [Fact] // J17
+        public void RefreshListAndGridFetchOtherUsersChanges()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            var bob = new Api(Server.Url, NewEmail(), true);
+            var trips = bob.Album("Trips"); bob.Share(trips, ann);
+            LogInToAlbums(ann.Email);
+            bob.Share(bob.Album("Fresh"), ann);
+            Assert.DoesNotContain("Fresh", Do(""));
+            Assert.Contains("Label: Fresh", Do("tap refresh.png"));
+
+            Assert.Empty(Tiles(Do("tap Trips")));
+            bob.Upload(trips);
+            Assert.Single(Tiles(Do("tap refresh.png")));
+        }
+
+        [Fact] // J39
+        public void ResumeAndStartWithStoredTokenSyncAlbumsPicturesAndFavourites()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            var bob = new Api(Server.Url, NewEmail(), true);
+            var before = bob.Album("Before"); bob.Share(before, ann);
+            var doomed = ann.Album("Doomed");
+            LogInToAlbums(ann.Email);
+            Do("back", "pause");
+            bob.Share(bob.Album("During"), ann);
+            var pic = bob.Upload(before);
+            ann.Call("POST", "favorites/add/" + pic, new { });
+            ann.Call("DELETE", "albums/" + doomed);
+            Do("resume");
+            var screen = Do("tap My Albums");
+            Assert.Contains("Label: During", screen);
+            Assert.DoesNotContain("Doomed", screen);
+            Assert.Single(Tiles(Do("tap Before")));
+            Assert.Contains(Garvirix.FavoritesProvider.GetFavoritePictures().Result, p => p.Id == pic);
+
+            Do("quit");
+            bob.Share(bob.Album("After"), ann);
+            Start();
+            Assert.Contains("Label: After", Do("tap My Albums"));
+        }
+
+        [Fact] // J41
+        public void SyncPreloadsMissingThumbnailsFromContentPath()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            var bob = new Api(Server.Url, NewEmail(), true);
+            var album = bob.Album("Thumbs"); bob.Share(album, ann);
+            var pic = bob.Upload(album);
+            LogInToAlbums(ann.Email);
+            Assert.Contains("Image: https://images.example/Images/thumb/" + pic, Do("tap Thumbs"));
+            Assert.Equal(new[] { "Image: StreamImageSource" }, Tiles(Do("tap refresh.png", "back", "tap Thumbs")));
+            var thumb = System.Reactive.Linq.Observable.Wait(Akavache.BlobCacheExtensions.GetObject<Garvirix.Models.PictureSource>(Akavache.BlobCache.UserAccount, "Thumb_" + pic.ToString("N")));
+            lock (Server.Store) Assert.Equal(Server.Store.ImageById(pic).Thumb, thumb.Data);
+        }
+    }
+}
