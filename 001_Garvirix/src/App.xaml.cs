@@ -193,6 +193,7 @@ namespace Garvirix
             // "Nav" and "ClearNav" are the names used in navigation URIs such as "/Nav/HomePage".
             containerRegistry.RegisterForNavigation<PrimaryNavigationPage>("Nav");
             containerRegistry.RegisterForNavigation<TransparentNavigationPage>("ClearNav");
+            containerRegistry.RegisterInstance<IAudioRecordingService>(DependencyService.Get<IAudioRecordingService>());
 
             //FRONT PAGES
             containerRegistry.RegisterForNavigation<GarvirixRootPage>("Root");

@@ -55,8 +55,9 @@ namespace Garvirix
                 if (delete)
                 {
                     await BlobCache.UserAccount.Invalidate(picId.ToString());
-                    await BlobCache.UserAccount.Invalidate(string.Format("Raw_{0}", picId.ToString()));
-                    await BlobCache.UserAccount.Invalidate(string.Format("Thumb_{0}", picId.ToString()));
+                    await BlobCache.UserAccount.Invalidate(string.Format("Raw_{0}", picId.ToString("N")));
+                    await BlobCache.UserAccount.Invalidate(string.Format("Thumb_{0}", picId.ToString("N")));
+                    await BlobCache.UserAccount.Invalidate(string.Format("Web_{0}", picId.ToString("N")));
                     return true;
                 }
             }
@@ -85,7 +86,7 @@ namespace Garvirix
             Models.PictureSource result = null;
             try 
             {
-                result = await BlobCache.UserAccount.GetObject<Models.PictureSource>(string.Format("Raw_{0}", picId.ToString()));
+                result = await BlobCache.UserAccount.GetObject<Models.PictureSource>(string.Format("Raw_{0}", picId.ToString("N")));
             }
             catch (Exception)
             {

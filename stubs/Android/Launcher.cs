@@ -209,9 +209,25 @@ namespace StandIn
             FileImageSource f => f.File,
             UriImageSource u => u.Uri?.ToString(),
             FontImageSource f => f.Glyph,
+            StreamImageSource st => st.GetType().Name + JpegSize(st),
             null => null,
             _ => s.GetType().Name,
         };
+
+        // A JPEG stream shows its size (" 640x480"), read from its frame header, so the screen tells the images apart.
+        static string JpegSize(StreamImageSource st)
+        {
+            try
+            {
+                using var ms = new MemoryStream();
+                using (var stream = st.Stream(default).Result) stream.CopyTo(ms);
+                var b = ms.ToArray();
+                for (int i = 2; i + 8 < b.Length && b[i] == 0xFF; i += 2 + (b[i + 2] << 8 | b[i + 3]))
+                    if (b[i + 1] >= 0xC0 && b[i + 1] <= 0xC3) return $" {b[i + 7] << 8 | b[i + 8]}x{b[i + 5] << 8 | b[i + 6]}";
+            }
+            catch (Exception) { }
+            return "";
+        }
 
         // ---- commands ----
 

@@ -160,6 +160,18 @@ namespace StandIn
             public void RemovePage(Page page) => throw new InvalidOperationException();
         }
 
+        // The app's cache folder (the device folder's cache/), where UriImageSource keeps what it downloads.
+        sealed class CacheStore : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(Directory.CreateDirectory(Path.Combine(DeviceFolder.Root, "cache")).FullName, path);
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+
         internal sealed class Services : IPlatformServices
         {
             public bool IsInvokeRequired => !MainLoop.Current.IsCurrent;
@@ -175,7 +187,7 @@ namespace StandIn
             public void OpenUriAction(Uri uri) => Screen.Show("Browser: " + uri);
             public void QuitApplication() { }
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromException<Stream>(new NotSupportedException("no image loading on the text screen"));
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new CacheStore();
 
             public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
             {

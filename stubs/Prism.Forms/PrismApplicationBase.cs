@@ -33,7 +33,7 @@ namespace Prism.Ioc
 {
     public interface IPlatformInitializer { void RegisterTypes(IContainerRegistry containerRegistry); }
 
-    public interface IContainerRegistry { void Register(Type from, Type to, string name); }
+    public interface IContainerRegistry { void Register(Type from, Type to, string name); void RegisterInstance(Type type, object instance); }
 
     public interface IContainerExtension : IContainerRegistry
     {
@@ -47,5 +47,7 @@ namespace Prism.Ioc
         // pages are named registrations of object; the name defaults to the class name
         public static void RegisterForNavigation<TView>(this IContainerRegistry containerRegistry, string name = null) where TView : Page
             => containerRegistry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
+        public static void RegisterInstance<TInterface>(this IContainerRegistry containerRegistry, TInterface instance)
+            => containerRegistry.RegisterInstance(typeof(TInterface), instance);
     }
 }

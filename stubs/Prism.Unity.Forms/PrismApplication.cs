@@ -19,6 +19,7 @@ namespace Prism.Unity
         readonly IUnityContainer _container = new UnityContainer();
 
         public void Register(Type from, Type to, string name) => _container.RegisterType(from, to, name);
+        public void RegisterInstance(Type type, object instance) => _container.RegisterInstance(type, instance);
         public object Resolve(Type type, string name) => _container.Resolve(type, name);
         public object Resolve(Type type, INavigationService navigationService)
             => _container.Resolve(type, null, new DependencyOverride(typeof(INavigationService), navigationService));

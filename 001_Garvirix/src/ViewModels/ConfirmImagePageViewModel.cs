@@ -31,9 +31,8 @@ namespace Garvirix.ViewModels
             AddLaterCommand = new DelegateCommand(() =>
             {
                 var parameters = new NavigationParameters();
-                // Sent under the key "picture", while AddPictureToAlbumPageViewModel reads
-                // "pictureData".
-                parameters.Add("picture", Picture);
+                // Sent under the key "pictureData", which AddPictureToAlbumPageViewModel reads.
+                parameters.Add("pictureData", Picture);
                 this._navigation.NavigateAsync("AddPictureToAlbumPage", parameters);
             });
         }

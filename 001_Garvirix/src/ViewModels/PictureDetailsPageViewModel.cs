@@ -77,6 +77,7 @@ namespace Garvirix.ViewModels
                 });
 
                 NoComments = false;
+                MessagingCenter.Send(this, "ForceListToBottom");
 
                 await NetworkProvider.Post("comments/add", new
                 {
