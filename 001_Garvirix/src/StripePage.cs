@@ -10,7 +10,7 @@ using System.Reactive.Linq;
 using Plugin.Share;
 using Garvirix.ViewModels;
 
-namespace Garvirix
+namespace Garvirix.Views
 {
 	public class StripePage : ContentPage
 	{

@@ -287,5 +287,72 @@ namespace Garvirix.Tests
             var thumb = System.Reactive.Linq.Observable.Wait(Akavache.BlobCacheExtensions.GetObject<Garvirix.Models.PictureSource>(Akavache.BlobCache.UserAccount, "Thumb_" + pic.ToString("N")));
             lock (Server.Store) Assert.Equal(Server.Store.ImageById(pic).Thumb, thumb.Data);
         }
+    
+
+        /// <summary>Waits (at most 20 s) until the condition holds.</summary>
+        static void Until(Func<bool> done) => Assert.True(System.Threading.SpinWait.SpinUntil(done, TimeSpan.FromSeconds(20)));
+
+        /// <summary>`navigate PAGE` (no UI reaches it): the shown view model's navigation service opens PAGE with the
+        /// parameters the grid's album gives (`album` as the Album, `albumId` as its Guid).</summary>
+        static void AddNavigate() => Screen.AddCommand("navigate", page =>
+        {
+            var vm = (AlbumPictureGridPageViewModel)HeadlessPlatform.CurrentPage.BindingContext;
+            var nav = (Prism.Navigation.INavigationService)typeof(BaseVM).GetField("_navigation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(vm);
+            nav.NavigateAsync(page, new Prism.Navigation.NavigationParameters { { "album", vm.Album }, { "albumId", vm.Album.Id } });
+        });
+
+        [Fact] // J21 A
+        public void OrderPrintsFromCartIcon_NeedsAPictureAndFinishedUploads()
+        {
+            var ann = SignUpAnn();
+            CreateAlbum("Prints");
+            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
+            File.WriteAllBytes(Path.Combine(Device, "DCIM", "a.jpg"), Jpeg());
+            Assert.Contains("Alert: Heads Up!!! / You need at least one picture [OK, Thanks]", Do("tap Prints", "tap icon_shopping_cart.png"));
+            lock (Server.Store) ServerAlbum("Prints").Deleted = true; // the upload is refused and stays queued
+            Do("tap OK, Thanks", "tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap a.jpg");
+            Assert.Contains("We are still sending your images to our server.", Do("tap icon_shopping_cart.png"));
+
+            var album = ServerAlbum("Prints");
+            lock (Server.Store) album.Deleted = false;
+            Do("tap OK, Thanks", "back", "back"); // Home resumes the queued upload
+            Until(() => { lock (Server.Store) return Server.Store.Images.Any(i => i.AlbumId == album.Id); });
+            Guid me;
+            lock (Server.Store) me = Server.Store.UserByEmail(ann.Email).Id;
+            Assert.Contains($"Browser: https://app.photobook.example/payment/loadCheckoutPage?albumId={album.Id}&userId={me}",
+                Do("tap My Albums", "tap Prints", "tap icon_shopping_cart.png"));
+        }
+
+        [Fact] // J21 B, C
+        public void OrderAlbumPageAndStripePage_OpenTheirCheckouts()
+        {
+            SignUpAnn();
+            CreateAlbum("Book");
+            AddNavigate();
+            var id = ServerAlbum("Book").Id;
+            var screen = Do("tap Book", "navigate OrderAlbumPage");
+            Assert.Contains("Label: Order Album: Book", screen);
+            Assert.DoesNotContain("Button: Order Album", screen);
+            Assert.Contains("Button: Order Album", Do("tap 4 x 6 Cards"));
+            Assert.Contains($"Browser: http://app.photo-albums.example/payment/loadCheckoutPage?albumId={id}&type=cards", Do("tap Order Album"));
+            Assert.DoesNotContain("Browser:", Do("tap Book", "tap Order Album")); // one checkout per visit
+            Assert.Contains("== AlbumPictureGridPage", Do("tap ExitIcon.png"));
+
+            Assert.Contains($"Browser: http://app.albumshop.example/checkout?albumId={id}", Do("navigate StripePage"));
+        }
+
+        [Fact] // J22
+        public void ShareCommand_PrivateAlbumOffersSettings_PublicAlbumSharesLink()
+        {
+            var ann = new Api(Server.Url, NewEmail(), true);
+            ann.Album("Closed");
+            var open = Guid.NewGuid();
+            ann.Call("POST", "albums/create", new { albumId = open, name = "Open", collaborative = false, permission = "public", createdAt = DateTime.UtcNow });
+            LogInToAlbums(ann.Email);
+            Screen.AddCommand("share", _ => ((AlbumPictureGridPageViewModel)HeadlessPlatform.CurrentPage.BindingContext).ShareCommand.Execute());
+            Assert.Contains("Your album is not public and may not be viewable by non-freinds", Do("tap Closed", "share"));
+            Assert.Contains("== AlbumSettingsPage", Do("tap OK"));
+            Assert.Contains($"Share: GarviRix Album Checkout my GarviRix Album Open https://app.photobook.example/album/{open}", Do("back", "back", "tap Open", "share"));
+        }
     }
 }
