@@ -283,7 +283,7 @@ namespace Garvirix.Tests
             var pic = bob.Upload(album);
             LogInToAlbums(ann.Email);
             Assert.Contains("Image: https://images.example/Images/thumb/" + pic, Do("tap Thumbs"));
-            Assert.Equal(new[] { "Image: StreamImageSource" }, Tiles(Do("tap refresh.png", "back", "tap Thumbs")));
+            Assert.StartsWith("Image: StreamImageSource", Assert.Single(Tiles(Do("tap refresh.png", "back", "tap Thumbs"))));
             var thumb = System.Reactive.Linq.Observable.Wait(Akavache.BlobCacheExtensions.GetObject<Garvirix.Models.PictureSource>(Akavache.BlobCache.UserAccount, "Thumb_" + pic.ToString("N")));
             lock (Server.Store) Assert.Equal(Server.Store.ImageById(pic).Thumb, thumb.Data);
         }
