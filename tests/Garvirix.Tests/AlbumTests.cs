@@ -1,12 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Garvirix.Controls;
 using Garvirix.ViewModels;
-using SkiaSharp;
 using StandIn;
 using Xamarin.Forms;
 using Xunit;
@@ -22,24 +18,17 @@ namespace Garvirix.Tests
         /// <summary>Another account (or the app user's own) acting through the server's HTTP API.</summary>
         class Api
         {
-            readonly HttpClient http = new HttpClient();
+            readonly string server, token;
             public readonly string Email;
             public Api(string url, string email, bool signUp)
             {
+                server = url;
                 Email = email;
-                http.BaseAddress = new Uri(url);
-                var d = signUp
+                token = (string)(signUp
                     ? Call("POST", "auth/signup", new { firstName = "Bob", lastName = "Roe", username = email, email, phone = "5559876543", password = "secret1" })
-                    : Call("POST", "auth/login", new { username = email, password = "secret1" });
-                http.DefaultRequestHeaders.Add("Authorization", "JWT " + (string)d["token"]);
+                    : Call("POST", "auth/login", new { username = email, password = "secret1" }))["token"];
             }
-            public JsonNode Call(string method, string path, object body = null)
-            {
-                var req = new HttpRequestMessage(new HttpMethod(method), path) { Content = body == null ? null : JsonContent.Create(body) };
-                var reply = JsonNode.Parse(http.Send(req).Content.ReadAsStringAsync().Result);
-                Assert.True((bool)reply["success"], path + ": " + reply.ToJsonString());
-                return reply["data"];
-            }
+            public JsonNode Call(string method, string path, object body = null) => AppTest.Call(server, token, method, path, body);
             public Guid Album(string name)
             {
                 var id = Guid.NewGuid();
@@ -53,26 +42,8 @@ namespace Garvirix.Tests
                 var invite = other.Call("GET", "collaborators/myInvitations?all=yes").AsArray().First(i => (Guid)i["albumid"] == album);
                 other.Call("GET", "collaborators/accept/" + (string)invite["collaboratorId"]);
             }
-            public Guid Upload(Guid album)
-            {
-                var id = Guid.NewGuid();
-                var form = new MultipartFormDataContent { { new StringContent(id.ToString()), "imageId" }, { new StringContent(album.ToString()), "albumId" },
-                    { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } };
-                var reply = JsonNode.Parse(http.PostAsync("images/upload", form).Result.Content.ReadAsStringAsync().Result);
-                Assert.True((bool)reply["success"], reply.ToJsonString());
-                return id;
-            }
+            public Guid Upload(Guid album) => AppTest.Upload(server, token, album);
         }
-
-        static byte[] Jpeg()
-        {
-            using var bmp = new SKBitmap(320, 240);
-            bmp.Erase(new SKColor(30, 120, 200));
-            using var img = SKImage.FromBitmap(bmp);
-            return img.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray();
-        }
-
-        static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
 
         /// <summary>Signs up the app user in the app and returns the same account on the API.</summary>
         Api SignUpAnn()
@@ -179,9 +150,8 @@ namespace Garvirix.Tests
         {
             SignUpAnn();
             CreateAlbum("Covers");
-            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
-            File.WriteAllBytes(Path.Combine(Device, "DCIM", "a.jpg"), Jpeg());
-            File.WriteAllBytes(Path.Combine(Device, "DCIM", "b.jpg"), Jpeg());
+            Photo("a.jpg");
+            Photo("b.jpg");
             Do("tap Covers", "tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap a.jpg");
             Assert.Equal(2, Tiles(Do("tap Add Photo", "tap Add From Library", "tap b.jpg")).Length);
             Launcher.WaitFor("Image: refresh.png"); // the uploads are done
@@ -289,9 +259,6 @@ namespace Garvirix.Tests
         }
     
 
-        /// <summary>Waits (at most 20 s) until the condition holds.</summary>
-        static void Until(Func<bool> done) => Assert.True(System.Threading.SpinWait.SpinUntil(done, TimeSpan.FromSeconds(20)));
-
         /// <summary>`navigate PAGE` (no UI reaches it): the shown view model's navigation service opens PAGE with the
         /// parameters the grid's album gives (`album` as the Album, `albumId` as its Guid).</summary>
         static void AddNavigate() => Screen.AddCommand("navigate", page =>
@@ -306,8 +273,7 @@ namespace Garvirix.Tests
         {
             var ann = SignUpAnn();
             CreateAlbum("Prints");
-            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
-            File.WriteAllBytes(Path.Combine(Device, "DCIM", "a.jpg"), Jpeg());
+            Photo("a.jpg");
             Assert.Contains("Alert: Heads Up!!! / You need at least one picture [OK, Thanks]", Do("tap Prints", "tap icon_shopping_cart.png"));
             lock (Server.Store) ServerAlbum("Prints").Deleted = true; // the upload is refused and stays queued
             Do("tap OK, Thanks", "tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap a.jpg");

@@ -1,7 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
+using SkiaSharp;
 using StandIn;
 using Xunit;
 
@@ -47,6 +53,66 @@ namespace Garvirix.Tests
             string screen = null;
             foreach (var c in commands) screen = Launcher.Do(c);
             return screen;
+        }
+
+        protected static string NewEmail(string who = "u") => $"{who}{Guid.NewGuid():N}@example.com";
+
+        /// <summary>A plain JPEG of that size.</summary>
+        protected static byte[] Jpeg(int width = 320, int height = 240)
+        {
+            using var bitmap = new SKBitmap(width, height);
+            bitmap.Erase(SKColors.Teal);
+            using var image = SKImage.FromBitmap(bitmap);
+            return image.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray();
+        }
+
+        /// <summary>A JPEG in the device's DCIM folder, for the camera and gallery stand-ins.</summary>
+        protected void Photo(string name, int width = 320, int height = 240) =>
+            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Device, "DCIM")).FullName, name), Jpeg(width, height));
+
+        /// <summary>The address of a loopback port that nothing listens on.</summary>
+        protected static string ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}/";
+        }
+
+        /// <summary>Reads the server's state under its lock.</summary>
+        protected T State<T>(Func<T> read) { lock (Server.Store) return read(); }
+
+        /// <summary>Waits (at most 20 s) until done holds, else fails.</summary>
+        protected static void Until(Func<bool> done)
+        {
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!done()) { Assert.True(DateTime.UtcNow < end, "timed out"); System.Threading.Thread.Sleep(100); }
+        }
+
+        static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>Another user's call to the server's HTTP API (server-api.md); fails the test on success:false.</summary>
+        protected static JsonNode Call(string server, string token, string method, string path, object body = null)
+        {
+            var request = new HttpRequestMessage(new HttpMethod(method), server + path);
+            if (token != null) request.Headers.TryAddWithoutValidation("Authorization", "JWT " + token);
+            request.Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body));
+            var reply = JsonNode.Parse(Http.Send(request).Content.ReadAsStringAsync().Result);
+            Assert.True((bool)reply["success"], path + " " + reply.ToJsonString());
+            return reply["data"];
+        }
+
+        protected JsonNode Api(string token, string method, string path, object body = null) => Call(Server.Url, token, method, path, body);
+
+        /// <summary>Uploads a picture to the album as DESIGN.md section 5 says; returns its id.</summary>
+        protected static Guid Upload(string server, string token, Guid albumId)
+        {
+            var id = Guid.NewGuid();
+            Call(server, token, "POST", "images/upload", new MultipartFormDataContent {
+                { new StringContent(id.ToString()), "imageId" }, { new StringContent(albumId.ToString()), "albumId" },
+                { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } });
+            return id;
         }
 
         /// <summary>Signs up a new account with email on the Signup page; the screen is Home after it.</summary>

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using StandIn;
 using Xunit;
@@ -29,50 +25,21 @@ namespace Garvirix.Tests
             Start();
         }
 
-        static readonly HttpClient Http = new HttpClient();
-
-        JsonElement Api(string path, object body, string token, HttpContent content = null)
-        {
-            var req = new HttpRequestMessage(HttpMethod.Post, Server.Url + path)
-            { Content = content ?? new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json") };
-            if (token != null) req.Headers.Authorization = new AuthenticationHeaderValue("JWT", token);
-            var reply = JsonDocument.Parse(Http.Send(req).Content.ReadAsStringAsync().Result).RootElement;
-            Assert.True(reply.GetProperty("success").GetBoolean(), path + ": " + reply);
-            return reply.GetProperty("data");
-        }
-
-        string Token(string email) => Api("auth/login", new { username = email, password = "secret1" }, null).GetProperty("token").GetString();
-
-        static string NewEmail(string who) => $"{who}{Guid.NewGuid():N}@example.com";
+        string Token(string email) => (string)Api(null, "POST", "auth/login", new { username = email, password = "secret1" })["token"];
 
         /// <summary>Bob (over HTTP) owns an album "Trip" and invites the given user; with accept, that user joins it over HTTP.</summary>
         (string bob, string albumId) BobsAlbum(string email, bool accept)
         {
-            var bob = Api("auth/signup", new { firstName = "Bob", lastName = "Doe", username = NewEmail("bob"), email = NewEmail("bob"), password = "secret1" }, null)
-                .GetProperty("token").GetString();
+            var bob = (string)Api(null, "POST", "auth/signup", new { firstName = "Bob", lastName = "Doe", username = NewEmail("bob"), email = NewEmail("bob"), password = "secret1" })["token"];
             var albumId = Guid.NewGuid().ToString();
-            Api("albums/create", new { albumId, name = "Trip", permission = "friends", collaborative = false }, bob);
-            var invite = Api("collaborators/inviteEmail", new { albumId, email, name = "Ann" }, bob).GetProperty("collaboratorId").GetString();
+            Api(bob, "POST", "albums/create", new { albumId, name = "Trip", permission = "friends", collaborative = false });
+            var invite = (string)Api(bob, "POST", "collaborators/inviteEmail", new { albumId, email, name = "Ann" })["collaboratorId"];
             if (accept)
-            {
-                var req = new HttpRequestMessage(HttpMethod.Get, Server.Url + "collaborators/accept/" + invite);
-                req.Headers.Authorization = new AuthenticationHeaderValue("JWT", Token(email));
-                Http.Send(req).EnsureSuccessStatusCode();
-            }
+                Api(Token(email), "GET", "collaborators/accept/" + invite);
             return (bob, albumId);
         }
 
-        string Upload(string token, string albumId)
-        {
-            var imageId = Guid.NewGuid().ToString();
-            using var bitmap = new SkiaSharp.SKBitmap(32, 24);
-            bitmap.Erase(SkiaSharp.SKColors.Orange);
-            var jpeg = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80).ToArray();
-            var form = new MultipartFormDataContent { { new StringContent(imageId), "imageId" }, { new StringContent(albumId), "albumId" },
-                { new ByteArrayContent(jpeg), "item_upload", "p.jpg" } };
-            Api("images/upload", null, token, form);
-            return imageId;
-        }
+        string Upload(string token, string albumId) => Upload(Server.Url, token, Guid.Parse(albumId)).ToString();
 
         /// <summary>The payload the server recorded (and printed) for the latest notification of that type.</summary>
         string Payload(string type)
@@ -92,13 +59,6 @@ namespace Garvirix.Tests
         bool Logged(string email, string text)
         {
             lock (Server.Store) return Server.Store.ClientLog.Any(l => l.Contains(" " + email + " ") && l.Contains(text));
-        }
-
-        static void Until(Func<bool> condition, int seconds = 60)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < end) System.Threading.Thread.Sleep(100);
-            Assert.True(condition());
         }
 
         [Fact]
@@ -197,7 +157,7 @@ namespace Garvirix.Tests
             Until(() => ((ViewModels.AlbumSlideshowPageViewModel)HeadlessPlatform.CurrentPage.BindingContext).SelectedPicture?.Id.ToString() == imageId);
 
             // comment: the slideshow, then the comments of its picture on top.
-            Api("comments/add", new { ImageId = imageId, Text = "Nice one" }, bob);
+            Api(bob, "POST", "comments/add", new { ImageId = imageId, Text = "Nice one" });
             Do("open-push " + Payload("comment"));
             var screen = Launcher.WaitFor("Label: Nice one");
             Assert.Contains("== PictureDetailsPage", screen);

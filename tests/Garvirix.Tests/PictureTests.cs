@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Garvirix.Models;
 using Garvirix.ViewModels;
@@ -19,16 +17,6 @@ namespace Garvirix.Tests
     {
         public PictureTests(ServerFixture server) : base(server) { }
 
-        // A JPEG in the device's DCIM folder, for the camera and gallery stand-ins.
-        void Photo(string name, int width, int height)
-        {
-            Directory.CreateDirectory(Path.Combine(Device, "DCIM"));
-            using var bitmap = new SKBitmap(width, height);
-            using (var canvas = new SKCanvas(bitmap)) canvas.Clear(SKColors.Teal);
-            using var image = SKImage.FromBitmap(bitmap);
-            File.WriteAllBytes(Path.Combine(Device, "DCIM", name), image.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray());
-        }
-
         Guid album;
 
         // Signs up, makes an album through the app and opens its grid.
@@ -36,10 +24,10 @@ namespace Garvirix.Tests
         {
             var known = State(() => Server.Store.Albums.Select(a => a.Id).ToList());
             Start();
-            SignUp($"u{Guid.NewGuid():N}@example.com");
+            SignUp(NewEmail());
             Do("tap My Albums", "tap Add Album", "type Album Name " + name, "tap Save To Albums");
             Launcher.WaitFor("Label: " + name);
-            Until(() => Server.Store.Albums.Any(a => a.Name == name && !known.Contains(a.Id)));
+            Until(() => State(() => Server.Store.Albums.Any(a => a.Name == name && !known.Contains(a.Id))));
             album = State(() => Server.Store.Albums.Single(a => a.Name == name && !known.Contains(a.Id)).Id);
             Assert.Contains("== AlbumPictureGridPage", Do("tap " + name));
         }
@@ -61,15 +49,6 @@ namespace Garvirix.Tests
             return screen;
         }
 
-        void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (!State(done) && DateTime.UtcNow < end) Thread.Sleep(100);
-            Assert.True(State(done));
-        }
-
-        T State<T>(Func<T> read) { lock (Server.Store) return read(); }
-
         // The pictures of this test's album on the server.
         Store.Image[] Images() => State(() => Server.Store.Images.Where(i => i.AlbumId == album).ToArray());
 
@@ -78,15 +57,6 @@ namespace Garvirix.Tests
             .Any(f => File.ReadLines(f).First().Contains($"\"Key\":\"{key}\""));
 
         static int Width(byte[] jpeg) { using var b = SKBitmap.Decode(jpeg); return b.Width; }
-
-        static string ClosedPort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return $"http://127.0.0.1:{port}/";
-        }
 
         static void OnMainLoop(Action action)
         {
@@ -216,9 +186,9 @@ namespace Garvirix.Tests
             var image = Images().Last();
             Do("tap StreamImageSource");
             Assert.Contains("Image: StarFilled.png", Do("tap Star.png"));
-            Until(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && f.On));
+            Until(() => State(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && f.On)));
             Assert.Contains("Image: Star.png", Do("tap StarFilled.png"));
-            Until(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && !f.On));
+            Until(() => State(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && !f.On)));
 
             Do("tap Star.png", "back", "back", "back");
             Assert.Single(Do("tap My Favorites").Split('\n'), l => l.Contains("Image: StreamImageSource 200x150"));
@@ -227,7 +197,7 @@ namespace Garvirix.Tests
             Assert.Contains("Image: StarFilled.png", screen);
             Assert.DoesNotContain("microphone.png", screen);
             Do("tap StarFilled.png");
-            Until(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && !f.On));
+            Until(() => State(() => Server.Store.Favorites.Any(f => f.ImageId == image.Id && !f.On)));
             Assert.DoesNotContain("StreamImageSource", Do("back"));
         }
 
@@ -320,7 +290,7 @@ namespace Garvirix.Tests
             screen = Do("tap Post");
             Assert.Contains("- Label: Ann Lee", screen);
             Assert.Contains("Label: Nice light", screen);
-            Until(() => Server.Store.Comments.Any(c => c.ImageId == image.Id && c.Text == "Nice light"));
+            Until(() => State(() => Server.Store.Comments.Any(c => c.ImageId == image.Id && c.Text == "Nice light")));
             Assert.Contains("Label: 1", Do("tap icon_close.png"));
 
             // Opened again, the comment comes from the server.

@@ -1,11 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Garvirix.Providers;
-using SkiaSharp;
 using StandIn;
 using Xunit;
 
@@ -15,20 +12,6 @@ namespace Garvirix.Tests
     public class SharingTests : AppTest
     {
         public SharingTests(ServerFixture server) : base(server) { }
-
-        static readonly HttpClient Http = new HttpClient();
-        static string NewEmail(string who) => $"{who}{Guid.NewGuid():N}@x.org";
-
-        // The second user's actions, through the server's HTTP API (server-api.md); fails the test on success:false.
-        JsonNode Api(string token, string method, string path, object body = null)
-        {
-            var req = new HttpRequestMessage(new HttpMethod(method), Server.Url + path);
-            if (token != null) req.Headers.TryAddWithoutValidation("Authorization", "JWT " + token);
-            req.Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body));
-            var reply = JsonNode.Parse(Http.Send(req).Content.ReadAsStringAsync().Result);
-            Assert.True((bool)reply["success"], path + " " + reply.ToJsonString());
-            return reply["data"];
-        }
 
         string NewUser(string first, string last, string email, string phone = "5550000000") =>
             (string)Api(null, "POST", "auth/signup", new { firstName = first, lastName = last, email, phone, password = "secret1" })["token"];
@@ -45,29 +28,12 @@ namespace Garvirix.Tests
             return id;
         }
 
-        Guid Upload(string token, Guid albumId)
-        {
-            var id = Guid.NewGuid();
-            Api(token, "POST", "images/upload", new MultipartFormDataContent {
-                { new StringContent(id.ToString()), "imageId" }, { new StringContent(albumId.ToString()), "albumId" },
-                { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } });
-            return id;
-        }
-
         void Invite(string ownerToken, Guid albumId, string email) =>
             Api(ownerToken, "POST", "collaborators/inviteEmail", new { name = "", email, albumId });
 
         void Accept(string token, Guid albumId) =>
             Api(token, "GET", "collaborators/accept/" + Api(token, "GET", "collaborators/myInvitations?all=yes").AsArray()
                 .First(i => (string)i["albumid"] == albumId.ToString() && (string)i["status"] == "invited")["collaboratorId"]);
-
-        static byte[] Jpeg()
-        {
-            using var bmp = new SKBitmap(64, 48);
-            bmp.Erase(SKColors.Teal);
-            using var img = SKImage.FromBitmap(bmp);
-            return img.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray();
-        }
 
         void Contacts() => File.WriteAllText(Path.Combine(Device, "contacts.json"),
             "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"],\"Emails\":[\"bo@x.org\"]}," +
@@ -122,7 +88,7 @@ namespace Garvirix.Tests
         {
             var owner = NewUser("Cy", "Dee", NewEmail("cy"));
             var albumId = NewAlbum(owner, "Beach");
-            Upload(owner, albumId);
+            Upload(Server.Url, owner, albumId);
             var bo = NewEmail("bo");
             Invite(owner, albumId, bo);
 
@@ -136,15 +102,9 @@ namespace Garvirix.Tests
             Assert.Equal("accepted", Record(albumId, bo).Status);
             Assert.Single(Do("tap Beach").Split('\n'), l => l.StartsWith("Image: StreamImageSource"));
 
-            File.WriteAllBytes(Path.Combine(Directory.CreateDirectory(Path.Combine(Device, "DCIM")).FullName, "mine.jpg"), Jpeg());
+            Photo("mine.jpg");
             Do("tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap mine.jpg");
             Until(() => Api(owner, "POST", "images/since", new { sinceDate = "1970-01-01T00:00:00Z", albumid = albumId }).AsArray().Count == 2);
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (!done()) { Assert.True(DateTime.UtcNow < end, "timed out"); System.Threading.Thread.Sleep(100); }
         }
 
         [Fact]
@@ -250,7 +210,7 @@ namespace Garvirix.Tests
 
             var friend = NewUser("Cy", "Dee", NewEmail("cy"));
             var albumId = NewAlbum(friend, "Beach");
-            var pictures = new[] { Upload(friend, albumId), Upload(friend, albumId) };
+            var pictures = new[] { Upload(Server.Url, friend, albumId), Upload(Server.Url, friend, albumId) };
             Api(friend, "POST", "relationships/inviteEmail", new { email = me });
             screen = Do("open FriendsPage");
             Assert.Contains("Label: Cy Dee / Beach", screen);

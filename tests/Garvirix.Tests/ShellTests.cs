@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using StandIn;
 using Xunit;
 
@@ -13,10 +12,6 @@ namespace Garvirix.Tests
     {
         public ShellTests(ServerFixture server) : base(server) { }
 
-        static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
-
-        bool Until(Func<bool> condition) => SpinWait.SpinUntil(() => { lock (Server.Store) return condition(); }, TimeSpan.FromSeconds(20));
-
         [Fact]
         public void RestartWithStoredTokenOpensHomeAndRefreshesInBackground()
         {
@@ -27,7 +22,7 @@ namespace Garvirix.Tests
             lock (Server.Store) Assert.False(refreshed());
             Assert.Contains("== HomePage", Start());
             Assert.Contains("== HomePage", Do("back"));
-            Assert.True(Until(refreshed));
+            Until(() => State(refreshed));
         }
 
         [Fact]
@@ -138,7 +133,7 @@ namespace Garvirix.Tests
             App.inAppPurchaseEnabled = true;
             var screen = SignUp(NewEmail());
             Assert.Contains("Label: 1.0", screen);
-            Assert.True(SpinWait.SpinUntil(() => !App.inAppPurchaseEnabled, TimeSpan.FromSeconds(20)));
+            Until(() => !App.inAppPurchaseEnabled);
             Assert.Contains("== AlbumListPage", Do("tap My Albums"));
             Assert.Contains("== FavoritesPage", Do("back", "tap My Favorites"));
         }
@@ -192,7 +187,7 @@ namespace Garvirix.Tests
             SignUp(NewEmail());
             Do("pause", "resume");
             Func<string, bool> logged = e => Server.Store.ClientLog.Skip(before).Any(l => l.Contains(e));
-            Assert.True(Until(() => logged("OnSleep") && logged("OnResume") && logged("OnTokenRefresh")));
+            Until(() => State(() => logged("OnSleep") && logged("OnResume") && logged("OnTokenRefresh")));
             Assert.Contains("Start Analytics, Crashes", File.ReadAllText(Path.Combine(Device, "files", "appcenter.log")));
         }
 

@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Garvirix.Tests
@@ -22,11 +20,7 @@ namespace Garvirix.Tests
         [Fact]
         public void LoginWithServerUnreachableShowsNetworkErrorThenLoginError()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", $"http://127.0.0.1:{port}/");
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", ClosedPort());
             Start();
             var screen = Do("type Email ann@example.com", "type Password x", "tap Login");
             Assert.Contains("Alert: Network Error / Could not connect to garvirix server", screen);
