@@ -57,7 +57,6 @@ namespace Garvirix
                     await BlobCache.UserAccount.Invalidate(picId.ToString());
                     await BlobCache.UserAccount.Invalidate(string.Format("Raw_{0}", picId.ToString("N")));
                     await BlobCache.UserAccount.Invalidate(string.Format("Thumb_{0}", picId.ToString("N")));
-                    await BlobCache.UserAccount.Invalidate(string.Format("Web_{0}", picId.ToString("N")));
                     return true;
                 }
             }

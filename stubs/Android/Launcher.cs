@@ -70,14 +70,13 @@ namespace StandIn
             return Settle();
         }
 
-        /// <summary>The interactive loop: prints the screen after start and after each command; ends on quit or end of input.</summary>
+        /// <summary>The interactive loop: prints the screen after start and after each command (an empty line prints it again); ends on quit or end of input.</summary>
         public static void Run(TextReader input, TextWriter output)
         {
             output.WriteLine(Text);
             string line;
             while (!Quit && (line = input.ReadLine()) != null)
             {
-                if (line.Trim().Length == 0) continue;
                 try { output.WriteLine(Do(line)); }
                 catch (Exception e) { output.WriteLine("! " + (e is TargetInvocationException t ? t.InnerException : e).Message); }
                 output.Flush();

@@ -1,6 +1,6 @@
-// Stand-in for the phone itself (not an Android API): the device folder that stands for the phone's
-// storage, and the native UI (dialogs, toasts, pickers, prompts) that the text screen shows.
-// The library stand-ins in stubs/ call these; the text screen prints them and the user's `tap` answers them.
+// Stand-in for the phone's storage (not an Android API): DeviceFolder, the folder that stands for the phone, with
+// the places in it for the app's private files, the camera's images, the address book and what the microphone hears.
+// The library stand-ins in stubs/ read and write there.
 using System;
 using System.IO;
 using System.Threading.Tasks;

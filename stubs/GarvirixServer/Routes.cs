@@ -65,7 +65,7 @@ static class Routes {
 		Api("POST", "auth/login", r => {
 			var name = r.Str("username"); var pw = r.Str("password");
 			var u = string.IsNullOrWhiteSpace(name) ? null : s.Users.FirstOrDefault(x => Eq(x.Username, name) || Eq(x.Email, name) || x.FacebookId == name.Trim());
-			return u != null && CheckPassword(pw, u.Hash) ? s.Session(u, r.Origin) : No("wrong username or password", 401);
+			return u != null && u.Password == pw ? s.Session(u, r.Origin) : No("wrong username or password", 401);
 		}, true);
 		Api("POST", "auth/signup", r => {
 			var fb = r.Str("uId"); var email = r.Str("email")?.Trim(); var pw = r.Str("password");
@@ -77,7 +77,7 @@ static class Routes {
 			if (fb != null && s.Users.Any(x => x.FacebookId == fb)) return No("Facebook account already registered");
 			var phone = r.Str("phone") ?? r.Str("phone_number");
 			var u = new User { Id = Guid.NewGuid(), FacebookId = fb, Username = fb ?? email, Email = email, Phone = phone, PhoneDigits = Digits(phone),
-				First = r.Str("firstName") ?? r.Str("first_name"), Last = r.Str("lastName") ?? r.Str("last_name"), Hash = HashPassword(pw), Created = s.Now() };
+				First = r.Str("firstName") ?? r.Str("first_name"), Last = r.Str("lastName") ?? r.Str("last_name"), Password = pw, Created = s.Now() };
 			u.Updated = u.Created;
 			s.Users.Add(u);
 			s.Print($"SIGNUP {Name(u)} <{u.Email}> {u.Id}");
@@ -99,7 +99,7 @@ static class Routes {
 			if (x == null) return No("invalid auth code");
 			if (string.IsNullOrEmpty(pw)) return No("password required");
 			x.Used = true;
-			s.UserById(x.UserId).Hash = HashPassword(pw);
+			s.UserById(x.UserId).Password = pw;
 			return new { };
 		}, true);
 
@@ -373,7 +373,7 @@ static class Routes {
 			if (r.Rv("id") != u.Id) return No("you may only change your own profile", 403);
 			if (r.Has("Password")) {
 				if (string.IsNullOrEmpty(r.Str("Password"))) return No("password required");
-				u.Hash = HashPassword(r.Str("Password"));
+				u.Password = r.Str("Password");
 			} else {
 				var email = r.Str("Email")?.Trim();
 				if (!string.IsNullOrEmpty(email) && !Eq(email, u.Email)) {

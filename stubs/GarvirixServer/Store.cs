@@ -13,7 +13,7 @@ using SkiaSharp;
 namespace GarvirixServer {
 
 public class Store {
-	public class User { public Guid Id; public string Username, Email, Phone, PhoneDigits, First, Last, Hash, FacebookId; public byte[] Avatar; public int AvatarV; public DateTime Created, Updated; }
+	public class User { public Guid Id; public string Username, Email, Phone, PhoneDigits, First, Last, Password, FacebookId; public byte[] Avatar; public int AvatarV; public DateTime Created, Updated; }
 	public class Album { public Guid Id, OwnerId; public Guid? Cover; public string Name, Permission = "friends"; public bool Collaborative, Deleted; public DateTime Created, Updated; }
 	public class Image { public Guid Id, AlbumId, UploaderId; public Guid? AudioAuthor; public byte[] Raw, Thumb, Phone; public string AudioFile; public bool Deleted; public int CommentCount; public DateTime Created, Updated; }
 	public class Comment { public Guid Id, ImageId, UserId; public string Text; public DateTime Created; }
@@ -67,16 +67,6 @@ public class Store {
 		return d.Length == 11 && d[0] == '1' ? d.Substring(1) : d;
 	}
 	public static string Name(User u) => $"{u.First} {u.Last}".Trim();
-
-	public static string HashPassword(string pw) {
-		var salt = RandomNumberGenerator.GetBytes(16);
-		return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(pw, salt, 10000, HashAlgorithmName.SHA256, 32));
-	}
-	public static bool CheckPassword(string pw, string hash) {
-		var p = hash.Split(':');
-		return CryptographicOperations.FixedTimeEquals(Convert.FromBase64String(p[1]),
-			Rfc2898DeriveBytes.Pbkdf2(pw ?? "", Convert.FromBase64String(p[0]), 10000, HashAlgorithmName.SHA256, 32));
-	}
 
 	public void Print(string line) { lock (Lines) Lines.Add(line); System.Console.WriteLine(line); }
 	// Mail and SMS the real server would send: printed, and kept in Outbox.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Garvirix.Controls;
 using Garvirix.ViewModels;
 using StandIn;
@@ -14,36 +13,6 @@ namespace Garvirix.Tests
         public AlbumTests(ServerFixture server) : base(server) { }
 
         // ---- helpers ----
-
-        /// <summary>Another account (or the app user's own) acting through the server's HTTP API.</summary>
-        class Api
-        {
-            readonly string server, token;
-            public readonly string Email;
-            public Api(string url, string email, bool signUp)
-            {
-                server = url;
-                Email = email;
-                token = (string)(signUp
-                    ? Call("POST", "auth/signup", new { firstName = "Bob", lastName = "Roe", username = email, email, phone = "5559876543", password = "secret1" })
-                    : Call("POST", "auth/login", new { username = email, password = "secret1" }))["token"];
-            }
-            public JsonNode Call(string method, string path, object body = null) => AppTest.Call(server, token, method, path, body);
-            public Guid Album(string name)
-            {
-                var id = Guid.NewGuid();
-                Call("POST", "albums/create", new { albumId = id, name, collaborative = false, permission = "friends", createdAt = DateTime.UtcNow });
-                return id;
-            }
-            /// <summary>Invites `other` to the album and lets `other` accept.</summary>
-            public void Share(Guid album, Api other)
-            {
-                Call("POST", "collaborators/inviteEmail", new { albumId = album, email = other.Email, name = "friend" });
-                var invite = other.Call("GET", "collaborators/myInvitations?all=yes").AsArray().First(i => (Guid)i["albumid"] == album);
-                other.Call("GET", "collaborators/accept/" + (string)invite["collaboratorId"]);
-            }
-            public Guid Upload(Guid album) => AppTest.Upload(server, token, album);
-        }
 
         /// <summary>Signs up the app user in the app and returns the same account on the API.</summary>
         Api SignUpAnn()
@@ -312,8 +281,7 @@ namespace Garvirix.Tests
         {
             var ann = new Api(Server.Url, NewEmail(), true);
             ann.Album("Closed");
-            var open = Guid.NewGuid();
-            ann.Call("POST", "albums/create", new { albumId = open, name = "Open", collaborative = false, permission = "public", createdAt = DateTime.UtcNow });
+            var open = ann.Album("Open", "public");
             LogInToAlbums(ann.Email);
             Screen.AddCommand("share", _ => ((AlbumPictureGridPageViewModel)HeadlessPlatform.CurrentPage.BindingContext).ShareCommand.Execute());
             Assert.Contains("Your album is not public and may not be viewable by non-freinds", Do("tap Closed", "share"));

@@ -103,16 +103,41 @@ namespace Garvirix.Tests
             return reply["data"];
         }
 
-        protected JsonNode Api(string token, string method, string path, object body = null) => Call(Server.Url, token, method, path, body);
-
-        /// <summary>Uploads a picture to the album as DESIGN.md section 5 says; returns its id.</summary>
-        protected static Guid Upload(string server, string token, Guid albumId)
+        /// <summary>Another account (or the app user's own) acting through the server's HTTP API.</summary>
+        protected class Api
         {
-            var id = Guid.NewGuid();
-            Call(server, token, "POST", "images/upload", new MultipartFormDataContent {
-                { new StringContent(id.ToString()), "imageId" }, { new StringContent(albumId.ToString()), "albumId" },
-                { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } });
-            return id;
+            readonly string server;
+            public readonly string Email, Token;
+            public Api(string url, string email, bool signUp, string name = "Bob Roe", string phone = "5559876543")
+            {
+                server = url;
+                Email = email;
+                Token = (string)(signUp
+                    ? Call("POST", "auth/signup", new { firstName = name.Split(' ')[0], lastName = name.Split(' ')[1], username = email, email, phone, password = "secret1" })
+                    : Call("POST", "auth/login", new { username = email, password = "secret1" }))["token"];
+            }
+            public JsonNode Call(string method, string path, object body = null) => AppTest.Call(server, Token, method, path, body);
+            public Guid Album(string name, string permission = "friends")
+            {
+                var id = Guid.NewGuid();
+                Call("POST", "albums/create", new { albumId = id, name, collaborative = false, permission, createdAt = DateTime.UtcNow });
+                return id;
+            }
+            public void Invite(Guid album, string email) => Call("POST", "collaborators/inviteEmail", new { albumId = album, email, name = "" });
+            /// <summary>Accepts this account's waiting invitation to the album.</summary>
+            public void Accept(Guid album) => Call("GET", "collaborators/accept/" + (string)Call("GET", "collaborators/myInvitations?all=yes").AsArray()
+                .First(i => (Guid)i["albumid"] == album && (string)i["status"] == "invited")["collaboratorId"]);
+            /// <summary>Invites `other` to the album and lets `other` accept.</summary>
+            public void Share(Guid album, Api other) { Invite(album, other.Email); other.Accept(album); }
+            /// <summary>Uploads a picture to the album as DESIGN.md section 5 says; returns its id.</summary>
+            public Guid Upload(Guid album)
+            {
+                var id = Guid.NewGuid();
+                Call("POST", "images/upload", new MultipartFormDataContent {
+                    { new StringContent(id.ToString()), "imageId" }, { new StringContent(album.ToString()), "albumId" },
+                    { new ByteArrayContent(Jpeg()), "item_upload", "pic.jpg" } });
+                return id;
+            }
         }
 
         /// <summary>Signs up a new account with email on the Signup page; the screen is Home after it.</summary>

@@ -25,22 +25,6 @@ namespace Garvirix.Tests
             Start();
         }
 
-        string Token(string email) => (string)Api(null, "POST", "auth/login", new { username = email, password = "secret1" })["token"];
-
-        /// <summary>Bob (over HTTP) owns an album "Trip" and invites the given user; with accept, that user joins it over HTTP.</summary>
-        (string bob, string albumId) BobsAlbum(string email, bool accept)
-        {
-            var bob = (string)Api(null, "POST", "auth/signup", new { firstName = "Bob", lastName = "Doe", username = NewEmail("bob"), email = NewEmail("bob"), password = "secret1" })["token"];
-            var albumId = Guid.NewGuid().ToString();
-            Api(bob, "POST", "albums/create", new { albumId, name = "Trip", permission = "friends", collaborative = false });
-            var invite = (string)Api(bob, "POST", "collaborators/inviteEmail", new { albumId, email, name = "Ann" })["collaboratorId"];
-            if (accept)
-                Api(Token(email), "GET", "collaborators/accept/" + invite);
-            return (bob, albumId);
-        }
-
-        string Upload(string token, string albumId) => Upload(Server.Url, token, Guid.Parse(albumId)).ToString();
-
         /// <summary>The payload the server recorded (and printed) for the latest notification of that type.</summary>
         string Payload(string type)
         {
@@ -102,7 +86,9 @@ namespace Garvirix.Tests
             Assert.Contains("Toolbar: Menu [MenuIcon]", SignUp(email));
 
             // An invite: toast, alert icon, the invitation prompt.
-            var (bob, albumId) = BobsAlbum(email, accept: false);
+            var bob = new Api(Server.Url, NewEmail("bob"), true, "Bob Doe");
+            var albumId = bob.Album("Trip");
+            bob.Invite(albumId, email);
             var screen = Do("push " + Payload("invite"));
             Assert.Contains("Toast: Bob Doe shared the album \"Trip\" with you", screen);
             Assert.Contains("Toolbar: Menu [MenuIcon_alert]", screen);
@@ -115,7 +101,7 @@ namespace Garvirix.Tests
             // A push with an albumId refreshes that album: the open grid shows the new picture.
             Do("tap My Albums", "tap Trip");
             int images = Launcher.WaitFor("== AlbumPictureGridPage").Split('\n').Count(l => l.StartsWith("Image: "));
-            Upload(bob, albumId);
+            bob.Upload(albumId);
             Assert.Contains("Toast: Bob Doe added a picture to \"Trip\"", Do("push " + Payload("image_add")));
             Until(() => Launcher.Text.Split('\n').Count(l => l.StartsWith("Image: ")) == images + 1);
 
@@ -129,6 +115,26 @@ namespace Garvirix.Tests
             Assert.Contains("Label: While away", screen);
             Assert.Contains("Label: Bob Doe added a picture to \"Trip\"", screen);
             Assert.Contains("Label: Bob Doe shared the album \"Trip\" with you", screen);
+        }
+
+        [Fact]
+        public void J36_InvitationPushedWhileAPromptIsOpenIsOfferedNext()
+        {
+            Start();
+            var email = NewEmail("bob");
+            SignUp(email);
+            var ann = new Api(Server.Url, NewEmail("ann"), true, "Ann Lee");
+            ann.Invite(ann.Album("One"), email);
+            Do("push " + Payload("invite"));
+            Assert.Contains("Confirm: Invite / Ann Lee Shared Album \"One\" [Accept] [Decline]", Launcher.WaitFor("Confirm: Invite"));
+            ann.Invite(ann.Album("Two"), email);
+            Do("push " + Payload("invite"));
+            Until(() => Providers.RefreshProvider.MyInvitations.Count == 2);
+            Do("tap Accept");
+            Assert.Contains("Confirm: Invite / Ann Lee Shared Album \"Two\"", Launcher.WaitFor("\"Two\""));
+            Do("tap Accept", "tap My Albums");
+            Assert.Contains("Label: Two", Launcher.WaitFor("Label: Two"));
+            Assert.Contains("Label: One", Launcher.Text);
         }
 
         [Fact]
@@ -148,16 +154,18 @@ namespace Garvirix.Tests
             Start();
             var email = NewEmail("ann");
             SignUp(email);
-            var (bob, albumId) = BobsAlbum(email, accept: true);
+            var bob = new Api(Server.Url, NewEmail("bob"), true, "Bob Doe");
+            var albumId = bob.Album("Trip");
+            bob.Share(albumId, new Api(Server.Url, email, false));
 
             // image_add for a picture the device does not have yet: fetched, then the slideshow at it.
-            var imageId = Upload(bob, albumId);
+            var imageId = bob.Upload(albumId).ToString();
             Do("open-push " + Payload("image_add"));
             Launcher.WaitFor("== AlbumSlideshowPage");
             Until(() => ((ViewModels.AlbumSlideshowPageViewModel)HeadlessPlatform.CurrentPage.BindingContext).SelectedPicture?.Id.ToString() == imageId);
 
             // comment: the slideshow, then the comments of its picture on top.
-            Api(bob, "POST", "comments/add", new { ImageId = imageId, Text = "Nice one" });
+            bob.Call("POST", "comments/add", new { ImageId = imageId, Text = "Nice one" });
             Do("open-push " + Payload("comment"));
             var screen = Launcher.WaitFor("Label: Nice one");
             Assert.Contains("== PictureDetailsPage", screen);
@@ -174,11 +182,13 @@ namespace Garvirix.Tests
             Assert.Contains("Label: No Notifications", Do("tap Menu", "tap Notifications"));
             Do("back");
 
-            var (bob, albumId) = BobsAlbum(email, accept: true);
-            Upload(bob, albumId);
+            var bob = new Api(Server.Url, NewEmail("bob"), true, "Bob Doe");
+            var albumId = bob.Album("Trip");
+            bob.Share(albumId, new Api(Server.Url, email, false));
+            bob.Upload(albumId);
             Do("push " + Payload("invite"), "push " + Payload("image_add"));
             var screen = Do("tap Menu", "tap Notifications");
-            Assert.Matches("- Label: " + Regex.Escape(DateTimeOffset.UtcNow.ToString("D")) + @"\n  Label: Mark Read\n  Label: Bob Doe added a picture[^\n]*\n- Label: [^\n]+\n  Label: Mark Read\n  Label: Bob Doe shared the album", screen);
+            Assert.Matches("- Label: " + Regex.Escape(Providers.NotificationProvider.Notifications.Values.Single(n => n.Type == "image_add").Recieved.ToString("D")) + @"\n  Label: Mark Read\n  Label: Bob Doe added a picture[^\n]*\n- Label: [^\n]+\n  Label: Mark Read\n  Label: Bob Doe shared the album", screen);
 
             // Mark Read persists; a row of another type only marks read.
             Do("tap Mark Read 2");

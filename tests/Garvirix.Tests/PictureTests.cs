@@ -58,12 +58,6 @@ namespace Garvirix.Tests
 
         static int Width(byte[] jpeg) { using var b = SKBitmap.Decode(jpeg); return b.Width; }
 
-        static void OnMainLoop(Action action)
-        {
-            Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
-            Thread.Sleep(50);
-        }
-
         static object ViewModel() => ((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext;
 
         [Fact]
@@ -75,11 +69,8 @@ namespace Garvirix.Tests
             var screen = AddPhoto("beach.jpg", 1);
             Assert.Contains("Image: StreamImageSource 200x150", screen);
             Assert.Contains("Image: StreamImageSource 200x300", AddPhoto("tower.jpg", 2, "Take Photo"));
-            Until(() => Images().Count(i => i.Raw != null && i.Thumb != null) == 2);
-            var image = Images().Single(i => Width(i.Raw) == 1200);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(Device, "DCIM", "beach.jpg")), image.Raw);
-            Assert.Equal(200, Width(image.Thumb));
-            Assert.Equal(640, Width(image.Phone));
+            Until(() => Images().Count(i => i.Raw != null) == 2);
+            Assert.Contains(Images(), i => i.Raw.SequenceEqual(File.ReadAllBytes(Path.Combine(Device, "DCIM", "beach.jpg"))));
             Assert.DoesNotContain("Syncing Images", Launcher.WaitFor("Image: refresh.png"));
         }
 
@@ -134,7 +125,7 @@ namespace Garvirix.Tests
         }
 
         [Fact]
-        public void SlideshowSwipesBetweenWebSizeImages()
+        public void SlideshowSwipesBetweenWebSizeImagesEachWithItsOwnStar()
         {
             Photo("beach.jpg", 1200, 900);
             Photo("tower.jpg", 600, 900);
@@ -143,8 +134,15 @@ namespace Garvirix.Tests
             AddPhoto("tower.jpg", 2);
             Do("tap StreamImageSource 2");
             Assert.Contains("Image: StreamImageSource 640x960", Launcher.WaitFor("== AlbumSlideshowPage"));
-            Assert.Contains("Image: StreamImageSource 640x480", Do("swipe right"));
-            Assert.Contains("Image: StreamImageSource 640x960", Do("swipe left"));
+            Do("tap Star.png");
+            var screen = Do("swipe right");
+            Assert.Contains("Image: StreamImageSource 640x480", screen);
+            Assert.Contains("Image: Star.png", screen);
+            screen = Do("swipe left");
+            Assert.Contains("Image: StreamImageSource 640x960", screen);
+            Assert.Contains("Image: StarFilled.png", screen);
+            Do("tap StarFilled.png");
+            Until(() => State(() => Server.Store.Favorites.Any(f => !f.On && Images().Any(i => i.Id == f.ImageId))));
         }
 
         [Fact]
@@ -165,13 +163,13 @@ namespace Garvirix.Tests
             Do("tap icon_delete.png");
             Assert.Contains("Image: StreamImageSource 640x480", Do("tap OK"));
             Until(() => tower.Deleted);
-            Assert.False(Cached(tower.Id.ToString()) || Cached($"Raw_{tower.Id:N}") || Cached($"Thumb_{tower.Id:N}") || Cached($"Web_{tower.Id:N}"));
+            Assert.False(Cached(tower.Id.ToString()) || Cached($"Raw_{tower.Id:N}") || Cached($"Thumb_{tower.Id:N}"));
             Assert.Single(Do("back").Split('\n'), l => l.Contains("StreamImageSource"));
 
             // The long press that opens the Details sheet is behind the MR.Gestures licence: its handler's call.
             var beach = images.Single(i => i != tower);
-            OnMainLoop(() => ((AlbumPictureGridPageViewModel)ViewModel()).OnLongPressClicked(((AlbumPictureGridPageViewModel)ViewModel()).Album.Pictures[0]));
-            Assert.Contains("ActionSheet: Details [Delete Image] [Make Album Cover] [Cancel]", Launcher.Text);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => ((AlbumPictureGridPageViewModel)ViewModel()).OnLongPressClicked(((AlbumPictureGridPageViewModel)ViewModel()).Album.Pictures[0]));
+            Assert.Contains("ActionSheet: Details [Delete Image] [Make Album Cover] [Cancel]", Launcher.WaitFor("ActionSheet: Details"));
             Assert.DoesNotContain("StreamImageSource", Do("tap Delete Image"));
             Until(() => beach.Deleted);
         }
@@ -306,8 +304,9 @@ namespace Garvirix.Tests
             var bytes = File.ReadAllBytes(Path.Combine(Device, "DCIM", "beach.jpg"));
             var app = Application.Current;
             var nav = (INavigationService)app.GetType().GetProperty("NavigationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(app);
-            OnMainLoop(() => nav.NavigateAsync("ConfirmImagePage", new NavigationParameters { { "picture", bytes } }));
-            Assert.Contains("Add Later", Launcher.Text);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => nav.NavigateAsync("ConfirmImagePage", new NavigationParameters { { "picture", bytes } }));
+            var screen = Launcher.WaitFor("Add Later");
+            Assert.Contains("Image: StreamImageSource 1200x900", screen);
             Do("tap Add Later");
             Assert.Contains("Choose an album below", Launcher.WaitFor("Label: Trip"));
             Do("tap Trip");

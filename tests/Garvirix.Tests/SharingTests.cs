@@ -13,28 +13,6 @@ namespace Garvirix.Tests
     {
         public SharingTests(ServerFixture server) : base(server) { }
 
-        string NewUser(string first, string last, string email, string phone = "5550000000") =>
-            (string)Api(null, "POST", "auth/signup", new { firstName = first, lastName = last, email, phone, password = "secret1" })["token"];
-
-        string TokenOf(string email)
-        {
-            lock (Server.Store) return Server.Store.Tokens.First(t => Server.Store.UserById(t.Value)?.Email == email).Key;
-        }
-
-        Guid NewAlbum(string token, string name)
-        {
-            var id = Guid.NewGuid();
-            Api(token, "POST", "albums/create", new { albumId = id, name, permission = "friends", collaborative = false });
-            return id;
-        }
-
-        void Invite(string ownerToken, Guid albumId, string email) =>
-            Api(ownerToken, "POST", "collaborators/inviteEmail", new { name = "", email, albumId });
-
-        void Accept(string token, Guid albumId) =>
-            Api(token, "GET", "collaborators/accept/" + Api(token, "GET", "collaborators/myInvitations?all=yes").AsArray()
-                .First(i => (string)i["albumid"] == albumId.ToString() && (string)i["status"] == "invited")["collaboratorId"]);
-
         void Contacts() => File.WriteAllText(Path.Combine(Device, "contacts.json"),
             "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"],\"Emails\":[\"bo@x.org\"]}," +
             "{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0200\"],\"Emails\":[\"cy@x.org\"]}]");
@@ -86,11 +64,11 @@ namespace Garvirix.Tests
         [Fact]
         public void J31_AcceptInvitationSharesAlbumBothWays()
         {
-            var owner = NewUser("Cy", "Dee", NewEmail("cy"));
-            var albumId = NewAlbum(owner, "Beach");
-            Upload(Server.Url, owner, albumId);
+            var owner = new Api(Server.Url, NewEmail("cy"), true, "Cy Dee");
+            var albumId = owner.Album("Beach");
+            owner.Upload(albumId);
             var bo = NewEmail("bo");
-            Invite(owner, albumId, bo);
+            owner.Invite(albumId, bo);
 
             Start();
             SignUp(bo);
@@ -104,28 +82,28 @@ namespace Garvirix.Tests
 
             Photo("mine.jpg");
             Do("tap Add Photo", "tap Allow", "tap Allow", "tap Add From Library", "tap mine.jpg");
-            Until(() => Api(owner, "POST", "images/since", new { sinceDate = "1970-01-01T00:00:00Z", albumid = albumId }).AsArray().Count == 2);
+            Until(() => owner.Call("POST", "images/since", new { sinceDate = "1970-01-01T00:00:00Z", albumid = albumId }).AsArray().Count == 2);
         }
 
         [Fact]
         public void J40_WaitingInvitationPromptsOnHome_DeclineAddsNothing()
         {
-            var owner = NewUser("Cy", "Dee", NewEmail("cy"));
-            var albumId = NewAlbum(owner, "Beach");
+            var owner = new Api(Server.Url, NewEmail("cy"), true, "Cy Dee");
+            var albumId = owner.Album("Beach");
             var bo = NewEmail("bo");
-            Invite(owner, albumId, bo);
+            owner.Invite(albumId, bo);
             Start();
             Assert.DoesNotContain("Confirm:", SignUp(bo));
 
             // What RefreshInvites keeps while invitations wait (e.g. fetched while the app was in the background).
-            var waiting = Api(TokenOf(bo), "GET", "collaborators/myInvitations?all=yes").ToJsonString();
+            var waiting = new Api(Server.Url, bo, false).Call("GET", "collaborators/myInvitations?all=yes").ToJsonString();
             RefreshProvider.MyInvitations.AddRange(Newtonsoft.Json.JsonConvert.DeserializeObject<Models.Invite[]>(waiting));
             Assert.Contains("Confirm: Invite / Cy Dee Shared Album \"Beach\"", Launcher.WaitFor("Confirm: Invite"));
 
             Do("tap Decline");
             Assert.Equal("declined", Record(albumId, bo).Status);
             Assert.DoesNotContain("Shared With Me", Do("tap My Albums"));
-            Assert.Empty(Api(owner, "GET", "collaborators/getMyAlbumCollaborators/" + albumId).AsArray());
+            Assert.Empty(owner.Call("GET", "collaborators/getMyAlbumCollaborators/" + albumId).AsArray());
         }
 
         [Fact]
@@ -136,17 +114,16 @@ namespace Garvirix.Tests
             Start();
             SignUp(ann);
             var albumId = MakeAlbum("Trip");
-            var bo = NewEmail("bo");
-            var boToken = NewUser("Bo", "Ray", bo);
+            var bo = new Api(Server.Url, NewEmail("bo"), true, "Bo Ray");
             var zed = NewEmail("zed");
-            Invite(TokenOf(ann), albumId, bo);
-            Invite(TokenOf(ann), albumId, zed);
-            Accept(boToken, albumId);
+            var owner = new Api(Server.Url, ann, false);
+            owner.Share(albumId, bo);
+            owner.Invite(albumId, zed);
 
             // The member's phone has the album.
             Environment.SetEnvironmentVariable("GARVIRIX_DEVICE", Device + "-bo");
             Start();
-            Do("type Email " + bo, "type Password secret1", "tap Login");
+            Do("type Email " + bo.Email, "type Password secret1", "tap Login");
             Launcher.WaitFor("== HomePage");
             Assert.Contains("Label: Trip", Do("tap My Albums"));
 
@@ -155,7 +132,7 @@ namespace Garvirix.Tests
             Do("tap My Albums", "tap Trip", "tap settings.png");
             var screen = Launcher.WaitFor(zed);
             Assert.Contains("Label: Bo Ray", screen);
-            Assert.Contains("Label: " + DateTime.Now.ToString("D"), screen);
+            Assert.Contains("Label: " + Record(albumId, bo.Email).Created.ToLocalTime().ToString("D"), screen);
 
             Assert.Contains("Confirm: Are you sure you want to remove Bo Ray", Do("tap Remove"));
             screen = Do("tap OK");
@@ -167,7 +144,7 @@ namespace Garvirix.Tests
             Assert.Contains("Alert: Removed Collaborator", screen);
             Assert.DoesNotContain(zed, screen);
             Do("tap OK");
-            Assert.Equal("deleted", Record(albumId, bo).Status);
+            Assert.Equal("deleted", Record(albumId, bo.Email).Status);
             Assert.Equal("deleted", Record(albumId, zed).Status);
             Assert.False(Server.Store.AlbumById(albumId).Collaborative);
             Assert.DoesNotContain("This album is collaborative", Do("back"));
@@ -185,15 +162,13 @@ namespace Garvirix.Tests
             Start();
             SignUp(ann);
             var albumId = MakeAlbum("Trip");
-            var bo = NewEmail("bo");
-            var boToken = NewUser("Bo", "Ray", bo);
-            Invite(TokenOf(ann), albumId, bo);
-            Accept(boToken, albumId);
+            var bo = new Api(Server.Url, NewEmail("bo"), true, "Bo Ray");
+            new Api(Server.Url, ann, false).Share(albumId, bo);
             Do("tap settings.png");
             Assert.Contains("Label: Bo Ray", Launcher.WaitFor("Bo Ray"));
             Do("back");
 
-            Api(boToken, "GET", "collaborators/leaveAlbum/" + albumId);
+            bo.Call("GET", "collaborators/leaveAlbum/" + albumId);
             Assert.DoesNotContain("Bo Ray", Do("tap settings.png"));
         }
 
@@ -208,10 +183,10 @@ namespace Garvirix.Tests
             Assert.Contains("Button: Invite Some!", screen);
             Do("back");
 
-            var friend = NewUser("Cy", "Dee", NewEmail("cy"));
-            var albumId = NewAlbum(friend, "Beach");
-            var pictures = new[] { Upload(Server.Url, friend, albumId), Upload(Server.Url, friend, albumId) };
-            Api(friend, "POST", "relationships/inviteEmail", new { email = me });
+            var friend = new Api(Server.Url, NewEmail("cy"), true, "Cy Dee");
+            var albumId = friend.Album("Beach");
+            var pictures = new[] { friend.Upload(albumId), friend.Upload(albumId) };
+            friend.Call("POST", "relationships/inviteEmail", new { email = me });
             screen = Do("open FriendsPage");
             Assert.Contains("Label: Cy Dee / Beach", screen);
             Assert.Contains($"Images/thumb/{pictures[0]}", screen);
@@ -226,12 +201,12 @@ namespace Garvirix.Tests
             Start();
             Contacts();
             SignUp(me);
-            Api(NewUser("Cy", "Dee", NewEmail("cy")), "POST", "relationships/inviteEmail", new { email = me });
+            new Api(Server.Url, NewEmail("cy"), true, "Cy Dee").Call("POST", "relationships/inviteEmail", new { email = me });
             var screen = Do("open FriendsListPage");
             Assert.Contains("Label: Cy\n  Label: Dee", screen);
 
             var eve = NewEmail("eve");
-            NewUser("Eve", "Ng", eve);
+            new Api(Server.Url, eve, true, "Eve Ng");
             Do("tap Invite Friends");
             Assert.Contains("bo@x.org", Do("tap Allow"));
             Do("type Name or Email " + eve);
@@ -247,7 +222,7 @@ namespace Garvirix.Tests
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Device).FullName, "contacts.json"),
                 "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"]}," +
                 $"{{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0300\",\"{phone}\"]}}]");
-            NewUser("Cy", "Dee", NewEmail("cy"), digits);
+            new Api(Server.Url, NewEmail("cy"), true, "Cy Dee", digits);
             Start();
             SignUp(NewEmail("ann"));
             Do("open FriendsPage", "tap Invite Some!", "tap Allow");

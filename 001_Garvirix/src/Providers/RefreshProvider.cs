@@ -97,7 +97,9 @@ namespace Garvirix.Providers
             int cnt = 0;
             List<Guid> accepted = new List<Guid>();
             List<Guid> declined = new List<Guid>();
-            foreach (var invite in MyInvitations.Where(a => a.Status.Equals("invited")))
+            List<Guid> answered = new List<Guid>();
+            // A snapshot: RefreshInvites may rebuild MyInvitations while a dialog is open.
+            foreach (var invite in MyInvitations.Where(a => a.Status.Equals("invited")).ToList())
             {
                 // Dismissing the confirm counts as Decline, so every shown invite is answered one
                 // way or the other.
@@ -112,6 +114,7 @@ namespace Garvirix.Providers
                     await NetworkProvider.Get($"collaborators/decline/{invite.Id}");
                     declined.Add(Guid.Parse(invite.AlbumId));
                 }
+                answered.Add(invite.Id);
             }
             // The loading overlay appears only when albums will be fetched; HideLoading runs
             // either way.
@@ -126,9 +129,9 @@ namespace Garvirix.Providers
             }
             UserDialogs.Instance.HideLoading();
             IsRequesting = false;
-            // Cleared after answering so the monitor loop stops raising "NewInvite" for invites
-            // already handled.
-            MyInvitations.Clear();
+            // The answered invites are dropped so the monitor loop stops raising "NewInvite" for
+            // them; one that arrived during a dialog stays and is offered next.
+            MyInvitations.RemoveAll(a => answered.Contains(a.Id));
         }
 
         public static async Task RefreshAll()

@@ -164,10 +164,10 @@ namespace Garvirix.ViewModels
                 // that slid into that slot and loads its image.
                 SetProperty(ref _albumPosition, value);
                 OnPropertyChanged("SelectedPicture");
-                OnPropertyChanged("IsFavorite");
                 // This runs after the position is stored, so PictureChanged indexes Pictures and
                 // Album.Pictures with the new value.
                 PictureChanged();
+                OnPropertyChanged("IsFavorite");
             }
         }
 

@@ -20,6 +20,13 @@ namespace Garvirix.ViewModels
             set { SetProperty(ref _picture, value); }
         }
 
+        ImageSource _source;
+        public ImageSource Source
+        {
+            get { return _source; }
+            set { SetProperty(ref _source, value); }
+        }
+
         IAudioRecordingService _audio;
         public DelegateCommand AddLaterCommand { get; private set; }
 
@@ -49,6 +56,7 @@ namespace Garvirix.ViewModels
             // missing key gives null.
             var pic = (byte[])parameters["picture"];
             Picture = pic;
+            Source = ImageSource.FromStream(() => { return new System.IO.MemoryStream(this.Picture); });
         }
 
         public void OnNavigatingTo(NavigationParameters parameters)

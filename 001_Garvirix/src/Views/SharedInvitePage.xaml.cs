@@ -7,9 +7,6 @@ namespace Garvirix.Views
         public SharedInvitePage()
         {
             InitializeComponent();
-            // Shows the navigation bar so the user can back out of the invite search when hosted
-            // in a NavigationPage.
-            NavigationPage.SetHasNavigationBar(this, true);
         }
     }
 }
