@@ -171,11 +171,9 @@ namespace Garvirix.Tests
             Start();
             var email = NewEmail();
             SignUp(email);
-            string password;
-            lock (Server.Store) password = Server.Store.Users.Single(u => u.Email == email).Password;
             Do("tap Menu", "tap My Profile", "type Password newpass1", "type Confirm Password other");
             Assert.Contains("Alert: Heads Up / Please make sure your passwords match", Do("tap Save"));
-            lock (Server.Store) Assert.Equal(password, Server.Store.Users.Single(u => u.Email == email).Password);
+            lock (Server.Store) Assert.Equal("secret1", Server.Store.Users.Single(u => u.Email == email).Password);
         }
 
         [Fact]
