@@ -24,6 +24,7 @@ namespace Garvirix
         [JsonProperty("last_name")]
         public string LastName { get; set; }
         public string Gender { get; set; }
+        [JsonProperty("is_verified")]
         public bool IsVerified { get; set; }
         public string Id { get; set; }
         /// <summary>
@@ -73,7 +74,7 @@ namespace Garvirix
                 "https://graph.facebook.com/v2.4/me/?fields=name,picture,work,website,religion,location,locale,link,cover,age_range,birthday,devices,email,first_name,last_name,gender,hometown,is_verified,languages&Scopes=email&access_token="
                 + accessToken;
 
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // GetStringAsync throws HttpRequestException on a non-success status, so an invalid
             // token surfaces as an exception rather than a null profile.
             var userJson = await httpClient.GetStringAsync(NetworkProvider.ToServer(requestUrl));

@@ -18,6 +18,9 @@ namespace Garvirix
 						
 				return new System.DateTime (1970, 1, 1);
 			});
+			// The next mark is taken before the request, so changes made while this batch is
+			// applied fall after it and are fetched next time.
+			var syncStart = DateTime.Now;
 			// The date is sent in round-trip "O" format so the server can parse it without losing
 			// precision.
 			var list = await NetworkProvider.Get<IList<JObject>> ($"favorites/since?date={lastSynchro.ToString ("O")}");
@@ -34,7 +37,7 @@ namespace Garvirix
 
 			// The sync mark is saved only after every change is applied, so a failure midway
 			// repeats the whole batch next time.
-			await BlobCache.UserAccount.InsertObject<System.DateTime> ("LastFavoriteSynchro",DateTime.Now );
+			await BlobCache.UserAccount.InsertObject<System.DateTime> ("LastFavoriteSynchro",syncStart );
 		}
 
 		/// <summary>

@@ -66,6 +66,7 @@ public class NetworkProvider {
 			});
 			// For reference types, default(T) is null, so callers cannot tell a network failure
 			// from a reply with success false.
+			client.Dispose ();
 			return default(T);
 		}
 
@@ -181,6 +182,7 @@ public class NetworkProvider {
 			// The data value is serialized again and then bound to T, because the dictionary holds
 			// it as a Json.NET token.
 			T value = JsonConvert.DeserializeObject<T> (JsonConvert.SerializeObject (deserializeResult["data"]));
+			client.Dispose ();
 			return value;
 		}else {
 			client.Dispose ();
@@ -205,7 +207,7 @@ public class NetworkProvider {
             else
             {
                 StringContent postData = new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented, new StringEnumConverter()), Encoding.UTF8, "application/json");
-                getTask = await client.PostAsync(BaseUrl + url, postData);
+                getTask = await client.PutAsync(BaseUrl + url, postData);
             }
         }
         catch (Exception e)
@@ -216,6 +218,7 @@ public class NetworkProvider {
                 MessageTextColor = System.Drawing.Color.White,
                 Duration = TimeSpan.FromSeconds(5)
             });
+            client.Dispose();
             return default(T);
         }
         Dictionary<string, object> prepData = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());

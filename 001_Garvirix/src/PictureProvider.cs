@@ -257,7 +257,8 @@ namespace Garvirix
             byte[] data;
             using (var memstuff = new System.IO.MemoryStream())
             {
-                photo.GetStream().CopyTo(memstuff);
+                using (var stream = photo.GetStream())
+                    stream.CopyTo(memstuff);
                 photo.Dispose();
 
                 // The raw bytes are saved before resizing, so a failed resize below still leaves a

@@ -21,7 +21,7 @@ namespace Garvirix.Views
 			// digits for the query string.
 			MessagingCenter.Subscribe<StripePageViewModel, Guid> (this, "Open",
 				(arg1, arg2) => {
-					var url = $"http://app.albumshop.example/checkout?albumId={arg2.ToString("D")}";
+					var url = $"https://app.albumshop.example/checkout?albumId={arg2.ToString("D")}";
 			// UseSafariWebViewController is false, so on iOS the page opens outside an in-app
 			// Safari view; on Android the Chrome tab shows the title and an opaque black toolbar.
 			CrossShare.Current.OpenBrowser(url, new Plugin.Share.Abstractions.BrowserOptions { UseSafariWebViewController = false,

@@ -178,6 +178,11 @@ namespace Garvirix.Tests
             var bob = new Api(Server.Url, NewEmail(), true);
             var trips = bob.Album("Trips"); bob.Share(trips, ann);
             LogInToAlbums(ann.Email);
+            // A refresh that fails offline says so, and the next one runs.
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", ClosedPort());
+            Assert.Contains("Alert: Error / Error fetching albums, please try again later", Do("tap refresh.png"));
+            Assert.DoesNotContain("Loading:", Do("tap OK"));
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", Server.Url);
             bob.Share(bob.Album("Fresh"), ann);
             Assert.DoesNotContain("Fresh", Do(""));
             Assert.Contains("Label: Fresh", Do("tap refresh.png"));
@@ -185,6 +190,13 @@ namespace Garvirix.Tests
             Assert.Empty(Tiles(Do("tap Trips")));
             bob.Upload(trips);
             Assert.Single(Tiles(Do("tap refresh.png")));
+
+            // The grid's polling stops with its page: nothing resets what a closed grid shows.
+            var grid = (AlbumPictureGridPageViewModel)HeadlessPlatform.CurrentPage.BindingContext;
+            Do("back");
+            grid.IsSyncVisible = true;
+            System.Threading.Thread.Sleep(1200);
+            Assert.True(grid.IsSyncVisible);
         }
 
         [Fact] // J39
@@ -269,11 +281,11 @@ namespace Garvirix.Tests
             Assert.Contains("Label: Order Album: Book", screen);
             Assert.DoesNotContain("Button: Order Album", screen);
             Assert.Contains("Button: Order Album", Do("tap 4 x 6 Cards"));
-            Assert.Contains($"Browser: http://app.photo-albums.example/payment/loadCheckoutPage?albumId={id}&type=cards", Do("tap Order Album"));
-            Assert.DoesNotContain("Browser:", Do("tap Book", "tap Order Album")); // one checkout per visit
+            Assert.Contains($"Browser: https://app.photo-albums.example/payment/loadCheckoutPage?albumId={id}&type=cards", Do("tap Order Album"));
+            Assert.Contains($"Browser: https://app.photo-albums.example/payment/loadCheckoutPage?albumId={id}&type=book", Do("tap Book", "tap Order Album")); // back from an unpaid checkout
             Assert.Contains("== AlbumPictureGridPage", Do("tap ExitIcon.png"));
 
-            Assert.Contains($"Browser: http://app.albumshop.example/checkout?albumId={id}", Do("navigate StripePage"));
+            Assert.Contains($"Browser: https://app.albumshop.example/checkout?albumId={id}", Do("navigate StripePage"));
         }
 
         [Fact] // J22

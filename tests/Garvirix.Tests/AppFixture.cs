@@ -40,6 +40,8 @@ namespace Garvirix.Tests
             Environment.SetEnvironmentVariable("GARVIRIX_DEVICE", Device);
             Environment.SetEnvironmentVariable("GARVIRIX_SERVER", server.Url);
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", server.Url);
+            Environment.SetEnvironmentVariable("AWS_ACCESS_KEY_ID", "YOUR_AWS_ACCESS_KEY_ID");
+            Environment.SetEnvironmentVariable("AWS_SECRET_ACCESS_KEY", "YOUR_AWS_SECRET_ACCESS_KEY");
         }
 
         protected string Start()
@@ -53,6 +55,21 @@ namespace Garvirix.Tests
             string screen = null;
             foreach (var c in commands) screen = Launcher.Do(c);
             return screen;
+        }
+
+        /// <summary>Runs the commands; fails if the app threw on its main loop, which ends the app on a phone.</summary>
+        protected static string DoWithoutCrash(params string[] commands)
+        {
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(TextWriter.Synchronized(log));
+            try
+            {
+                var screen = Do(commands);
+                Assert.DoesNotContain("Unhandled on main loop", log.ToString());
+                return screen;
+            }
+            finally { Console.SetError(stderr); }
         }
 
         protected static string NewEmail(string who = "u") => $"{who}{Guid.NewGuid():N}@example.com";

@@ -171,6 +171,7 @@ namespace Garvirix.Tests
             Assert.Contains("== PictureDetailsPage", screen);
             Assert.Contains("Label: Nice one", screen);
             Assert.Contains("== AlbumSlideshowPage", Do("back"));
+            Assert.Contains("== AlbumSlideshowPage", Do("open-push {\"title\":\"Hi\"}")); // no app data: nothing to open
         }
 
         [Fact]

@@ -325,6 +325,8 @@ namespace Garvirix.Tests
             var screen = Do("open MyImagesPage");
             Assert.Contains("Image: http://lorempixel.com/400/800/sports/6/Pic6", screen);
             Assert.Contains("Image: http://lorempixel.com/400/800/sports/7/Pic7", Do("swipe left"));
+            Do("open AudioRecordTestPage", "back"); // shown again: the same nine pictures, not eighteen
+            Assert.Contains("Pic9", Do("swipe left", "swipe left", "swipe left", "swipe left"));
         }
     }
 }

@@ -37,7 +37,10 @@ namespace Garvirix.Tests
             Contacts();
             SignUp(NewEmail("ann"));
             var albumId = MakeAlbum("Trip");
-            Do("tap settings.png", "tap Invite Collaborators");
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", ClosedPort());
+            Assert.Contains("Label: Invite Collaborators", Do("tap settings.png")); // a failed load leaves the page usable
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", Server.Url);
+            Do("back", "tap settings.png", "tap Invite Collaborators");
             var screen = Do("tap Allow");
             Assert.Contains("bo@x.org", screen);
             Assert.Contains("cy@x.org", screen);
@@ -73,6 +76,13 @@ namespace Garvirix.Tests
             SignUp(bo);
             Do("tap My Albums", "tap refresh.png");
             Assert.Contains("Confirm: Invite / Cy Dee Shared Album \"Beach\" [Accept] [Decline]", Launcher.WaitFor("Confirm: Invite"));
+            // Accepted while offline: the invitation stays and is offered again on the next refresh.
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", ClosedPort());
+            for (var shown = Do("tap Accept"); shown.Contains("Alert: Network Error"); shown = Do("tap OK")) { }
+            Environment.SetEnvironmentVariable("GARVIRIX_SERVER", Server.Url);
+            Assert.DoesNotContain("Loading:", Launcher.Text);
+            Do("tap refresh.png");
+            Assert.Contains("Confirm: Invite", Launcher.WaitFor("Confirm: Invite"));
             Do("tap Accept");
             var screen = Launcher.WaitFor("Label: Beach");
             Assert.Contains("Label: Shared With Me", screen);
@@ -220,7 +230,8 @@ namespace Garvirix.Tests
             var phone = $"({digits[..3]}) {digits[3..6]}-{digits[6..]}";
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Device).FullName, "contacts.json"),
                 "[{\"FirstName\":\"Bo\",\"LastName\":\"Ray\",\"Phones\":[\"555 0100\"]}," +
-                $"{{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0300\",\"{phone}\"]}}]");
+                $"{{\"FirstName\":\"Cy\",\"LastName\":\"Dee\",\"Phones\":[\"555 0300\",\"{phone}\"]}}," +
+                "{\"FirstName\":\"Di\",\"LastName\":\"Fox\",\"Phones\":[]}]");
             new Api(Server.Url, NewEmail("cy"), true, "Cy Dee", digits);
             Start();
             SignUp(NewEmail("ann"));
@@ -229,8 +240,12 @@ namespace Garvirix.Tests
             Assert.Contains("Cy Dee", screen);
             Assert.DoesNotContain("Bo Ray", screen);
             Assert.Contains($"ActionSheet: Select a phone number [555 0300] [{phone}] [Cancel]", Do("tap Cy Dee", "tap Invite"));
-            Assert.Contains("Success: Invite sent", Do("tap " + phone));
+            Assert.DoesNotContain("There was an error sending the invite", Do("tap Cancel")); // nothing is sent
+            Assert.Contains("Success: Invite sent", Do("tap Invite", "tap " + phone));
             Assert.Contains("Label: Cy\n  Label: Dee", Do("open FriendsListPage"));
+
+            Do("open FriendInvitePage", "type Contact Name Fox");
+            Assert.Contains("== FriendInvitePage", DoWithoutCrash("tap Di Fox", "tap Invite")); // no number to send
         }
     }
 }

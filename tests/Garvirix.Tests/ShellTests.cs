@@ -122,7 +122,10 @@ namespace Garvirix.Tests
             Start();
             SignUp(NewEmail());
             Do("tap My Albums");
+            var images = FFImageLoading.ImageService.Instance.Config.HttpClient.DefaultRequestHeaders;
+            Assert.True(images.Contains("Authorization"));
             Assert.Contains("== LoginPage", Do("tap Menu", "tap Log Out", "back"));
+            Assert.False(images.Contains("Authorization")); // the image loader no longer sends the old token
             Assert.Contains("== LoginPage", Start());
         }
 

@@ -64,15 +64,18 @@ namespace Garvirix.Controls
 				{
 					// Fetches the cover picture and thumbnail off the UI thread, then adds views
 					// back on the main thread as the UI requires.
+					var image = _image;
 					Task.Run(async () =>
 					{
 						var pic = await PictureProvider.GetPicture(picId);
 						await pic.LoadThumbImageAsync();
 						Device.BeginInvokeOnMainThread(() =>
 						{
+							// A later album change has rebuilt the tile with a newer image: this
+							// fetch is stale and adds nothing.
+							if (image != _image)
+								return;
 							_image.Source = pic.Source;
-							// _image is a field, so if the album changes before this runs, the
-							// newer image may be the one added here.
 							Children.Add(_image, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 							Children.Add(
 							new Label

@@ -64,20 +64,23 @@ namespace Garvirix.Controls
             ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         }
 
+        // The rebuild handler on the current list, removed when the list is replaced.
+        NotifyCollectionChangedEventHandler rebuild;
+
         static void OnItemsChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (AlbumList)bindable;
-            // A rebuild is queued only when the collection event carries OldItems, as removals and
-            // replacements do; a plain add sends no OldItems and leaves the grid as it was.
+            if (oldValue is INotifyCollectionChanged old)
+                old.CollectionChanged -= control.rebuild;
+            // Every collection event (add, remove, replace, reset) queues a rebuild.
             if (newValue is INotifyCollectionChanged observable)
-                observable.CollectionChanged += (sender, args) =>
+            {
+                control.rebuild = (sender, args) =>
                 {
-                    var oldItems = args.OldItems;
-                    if (oldItems != null)
-                    {
-                        Device.BeginInvokeOnMainThread(() => control.OnChanged(newValue));
-                    }
+                    Device.BeginInvokeOnMainThread(() => control.OnChanged(newValue));
                 };
+                observable.CollectionChanged += control.rebuild;
+            }
             // A null list clears nothing; the tiles from the previous list stay on screen.
             if (newValue == null)
             {
@@ -153,8 +156,9 @@ namespace Garvirix.Controls
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            // Only the first picture id is used for the cover image.
-            Guid picId = album.PictureIds.FirstOrDefault();
+            // Only the first picture id is used for the cover image; an album without pictures
+            // has none.
+            Guid picId = album.PictureIds?.FirstOrDefault() ?? Guid.Empty;
             var background = new FFImageLoading.Forms.CachedImage
             {
                 Source = "",
@@ -172,16 +176,19 @@ namespace Garvirix.Controls
             layout.Children.Add(background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
             // Binding to the picture's Source lets the image update when LoadThumbImageAsync
             // finishes and the source changes.
-            Device.BeginInvokeOnMainThread(async () =>
+            if (picId != Guid.Empty)
             {
-                Picture picture = await PictureProvider.GetPicture(picId);
-                background.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    Source = picture,
-                    Path = "Source"
+                    Picture picture = await PictureProvider.GetPicture(picId);
+                    background.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, new Binding
+                    {
+                        Source = picture,
+                        Path = "Source"
+                    });
+                    await picture.LoadThumbImageAsync();
                 });
-                await picture.LoadThumbImageAsync();
-            });
+            }
 
             Label nameLabel = new Label
             {

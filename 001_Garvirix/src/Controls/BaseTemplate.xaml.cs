@@ -67,9 +67,10 @@ namespace Garvirix.Controls
 			}
 
 			// Every re-layout parks the menu one full height above the top and hides it, so a size
-			// change also closes the menu without updating menuShow.
+			// change also closes the menu.
 			Menu.Layout(new Rectangle(0, -Menu.Height, Menu.Width, Menu.Height));
 			Menu.Opacity = 0;
+			menuShow = false;
 		}
 
 		void Handle_Clicked(object sender, EventArgs e)

@@ -36,34 +36,37 @@ namespace Garvirix.Controls
 			Draw(Breadcrumbs);
 		}
 
+		// The redraw handler on the current stack, removed when the stack is replaced.
+		System.Collections.Specialized.NotifyCollectionChangedEventHandler redraw;
+
 		private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
 		{
 			BreadcrumbBarNew control = (BreadcrumbBarNew)bindable;
 			ObservableStack<BreadcrumbBinding> array = (ObservableStack<BreadcrumbBinding>)newValue;
-			// Draw returns on null without clearing, so the old crumbs stay until a new stack
-			// arrives.
+			if (oldValue != null)
+				((ObservableStack<BreadcrumbBinding>)oldValue).CollectionChanged -= control.redraw;
+			// A null stack clears the crumbs.
 			control.Draw(array);
 
 			if (array == null)
 				return;
 
 			//and when the items change on the items source...
-			array.CollectionChanged += (object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
+			control.redraw = (object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
 			{
-				// The handler is never removed, so a replaced stack still redraws this control
-				// when it changes.
 				control.Draw(array);
 			};
+			array.CollectionChanged += control.redraw;
 		}
 
 		public void Draw(ObservableStack<BreadcrumbBinding> crumbs)
 		{
+			Children.Clear();
+
 			if (crumbs == null)
 			{
 				return;
 			}
-
-			Children.Clear();
 
 			int i = 1;
 			// Crumbs appear in the stack's enumeration order.

@@ -36,22 +36,30 @@ namespace Garvirix.Controls
             this.Layout(this.ItemsSource);
         }
 
+        // The rebuild handler on the current source, removed when the source is replaced.
+        NotifyCollectionChangedEventHandler rebuild;
+
         private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (CustomWrapList)bindable;
             var incc = newValue as INotifyCollectionChanged;
 
+            if (oldValue is INotifyCollectionChanged old)
+            {
+                old.CollectionChanged -= control.rebuild;
+            }
             if (incc != null)
             {
                 // Rebuilds every tile on each collection change, on the main thread since Children
                 // may only change there.
-                incc.CollectionChanged += (sender, args) =>
+                control.rebuild = (sender, args) =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         control.OnChanged(newValue as IList);
                     });
                 };
+                incc.CollectionChanged += control.rebuild;
             }
 
             // call for the initial source

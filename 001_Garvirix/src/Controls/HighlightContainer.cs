@@ -38,8 +38,8 @@ namespace Garvirix.Controls
 
 		public HighlightContainer()
 		{
-			// Captures the background at construction time, before any value is set by a style or
-			// binding; unhighlighting returns to it.
+			// The background at construction time; highlighting replaces it with the background
+			// in place then.
 			originBackground = BackgroundColor;
 
 			// Default highlight color; a binding or setter can replace it.
@@ -65,6 +65,9 @@ namespace Garvirix.Controls
 			// changes again.
 			if (isHighlighted)
 			{
+				// The background set by markup, a style or a binding is kept; unhighlighting
+				// returns to it.
+				originBackground = BackgroundColor;
 				BackgroundColor = HighlightBackground;
 			} else
 			{

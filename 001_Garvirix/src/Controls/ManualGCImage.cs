@@ -10,12 +10,15 @@ namespace Garvirix.Controls
         public ManualGCImage()
         {
             // Every instance registers in the static list so CleanTheHeckUp can reach it.
-            stupidImages.Add(this);
+            lock (stupidImages) stupidImages.Add(this);
         }
 
         ~ManualGCImage(){
-            if (stupidImages.Contains(this)){
-                stupidImages.Remove(this);
+            // The finalizer thread shares the list with the UI thread, so both take its lock.
+            lock (stupidImages){
+                if (stupidImages.Contains(this)){
+                    stupidImages.Remove(this);
+                }
             }
         }
 
@@ -25,12 +28,15 @@ namespace Garvirix.Controls
         /// </summary>
         public static void CleanTheHeckUp()
         {
-            foreach(var image in stupidImages)
+            lock (stupidImages)
             {
-                image.Source = null; 
-            }
+                foreach(var image in stupidImages)
+                {
+                    image.Source = null; 
+                }
 
-            stupidImages.Clear();
+                stupidImages.Clear();
+            }
 
             GC.Collect(GC.MaxGeneration, GCCollectionMode.Forced);
         }

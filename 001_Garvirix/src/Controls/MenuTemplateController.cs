@@ -142,7 +142,9 @@ namespace Garvirix.Controls
                 // The bytes are copied before the memory stream is disposed. The array from
                 // ToArray stays valid after the using block ends, so the queued navigation can
                 // still use it.
-                photo.GetStream().CopyTo(memoryStream);
+                using (var stream = photo.GetStream())
+                    stream.CopyTo(memoryStream);
+                photo.Dispose();
 
                 var pictureData = memoryStream.ToArray();
                 var paras = new Prism.Navigation.NavigationParameters();

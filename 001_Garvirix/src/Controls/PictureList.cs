@@ -93,12 +93,13 @@ namespace Garvirix.Controls
 
 			wrapperView.Children.Add(background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
-			// The binding and thumbnail load run off the UI thread so building many tiles does not
-			// wait for image loading.
+			// The thumbnail loads off the UI thread so building many tiles does not wait for image
+			// loading; the binding is then set back on the main thread as the UI requires.
 			Task.Run(async () =>
 			{
-				background.SetBinding(CachedImage.SourceProperty, new Binding { Source = picture, Path = "Source" });
 				await picture.LoadThumbImageAsync();
+				Device.BeginInvokeOnMainThread(() =>
+					background.SetBinding(CachedImage.SourceProperty, new Binding { Source = picture, Path = "Source" }));
 			});
 
 			var checkbutton = new TapGestureRecognizer();

@@ -33,7 +33,7 @@ namespace Garvirix.Controls
                 // Setting false resets the zoom and the pan before storing the value.
                 if (!value)
                 {
-                    Content.Scale = 1;
+                    Content.Scale = currentScale = 1;
                     Content.TranslationX = Content.TranslationY = 0;
                 }
 
@@ -63,7 +63,7 @@ namespace Garvirix.Controls
             // This only acts when the view is inactive and still zoomed.
             if (!isActive && scale != 1)
             {
-                Content.Scale = 1;
+                Content.Scale = currentScale = 1;
                 Content.TranslationX = Content.TranslationY = 0;
             }
         }
@@ -76,11 +76,11 @@ namespace Garvirix.Controls
                 // offset.
                 if (Content.Scale == 1)
                 {
-                    Content.Scale = 1.5;
+                    Content.Scale = currentScale = 1.5;
                 }
                 else
                 {
-                    Content.Scale = 1;
+                    Content.Scale = currentScale = 1;
                     Content.TranslationX = Content.TranslationY = 0;
                 }
             };

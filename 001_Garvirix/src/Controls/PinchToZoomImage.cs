@@ -28,11 +28,11 @@ namespace Garvirix.Controls
         {
             if (Scale == 1)
             {
-                Scale = 1.5;
+                Scale = currentScale = 1.5;
             }
             else
             {
-                Scale = 1;
+                Scale = currentScale = 1;
                 TranslationX = TranslationY = 0;
             }
         }

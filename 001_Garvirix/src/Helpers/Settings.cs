@@ -37,11 +37,11 @@ namespace Garvirix.Helpers
 			set
 			{
 				AppSettings.AddOrUpdateValue(TokenKey, value);
-				// The image loader's Authorization header is replaced only for a non-empty token;
-				// setting an empty one leaves the old header in place.
+				// The image loader's Authorization header is dropped, and set again only for a
+				// non-empty token, so an empty one leaves no header in place.
+				ImageService.Instance.Config.HttpClient.DefaultRequestHeaders.Clear();
 				if (!string.IsNullOrEmpty(value))
 				{
-					ImageService.Instance.Config.HttpClient.DefaultRequestHeaders.Clear();
 					// Reads back the stored value just written rather than using value directly.
 					ImageService.Instance.Config.HttpClient.DefaultRequestHeaders.Add("Authorization", $"JWT {Settings.Token}");
                 }

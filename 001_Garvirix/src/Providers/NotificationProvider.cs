@@ -55,7 +55,8 @@ namespace Garvirix.Providers
                     appdata = JObject.Parse((string)parameters["appdata"]);
                 }
 
-                lock (LastMessageId)
+                // Locked on the dictionary, not on the id string that the block replaces.
+                lock (Notifications)
                 {
                     NotificationId = appdata["notificationId"] != null ? (string)appdata["notificationId"] : NotificationId;
                     // See if we've already seen this message
@@ -134,8 +135,13 @@ namespace Garvirix.Providers
             {
                 appdata = JObject.Parse((string)parameters["appdata"]);
             }
+            // A notification without app data has nothing to open.
+            if (appdata == null)
+            {
+                return;
+            }
 
-            lock (LastOpenedMessageId)
+            lock (Notifications)
             {
                 var NotificationId = appdata["notificationId"] != null ? (string)appdata["notificationId"] : Guid.NewGuid().ToString();
 
@@ -263,7 +269,8 @@ namespace Garvirix.Providers
                     bool success = false;
                     try
                     {   
-                        AmazonSimpleNotificationServiceClient snsClient = new AmazonSimpleNotificationServiceClient("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY", RegionEndpoint.USEast1);
+                        // The key and secret come from the SDK's own settings (AWS_ACCESS_KEY_ID, AWS_SECRET_ACCESS_KEY), not from this code.
+                        AmazonSimpleNotificationServiceClient snsClient = new AmazonSimpleNotificationServiceClient(RegionEndpoint.USEast1);
                         string customData = String.Format("{0} {1},{2},{3}", user.FirstName, user.LastName, user.Email, user.Id);
                         var createPlatformEndpointResponse = await snsClient.CreatePlatformEndpointAsync(new CreatePlatformEndpointRequest
                         {

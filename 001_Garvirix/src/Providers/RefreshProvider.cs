@@ -55,11 +55,15 @@ namespace Garvirix.Providers
 
             var invites = await NetworkProvider.Get<List<Invite>>("collaborators/myInvitations?all=yes");
             // The list is rebuilt from the server on every call, so an invitation the server no
-            // longer reports as "invited" drops out.
-            MyInvitations.Clear();
-            foreach (var invite in invites.Where(a => a.Status.Equals("invited")))
+            // longer reports as "invited" drops out. It is shared with the prompts and the
+            // monitor, so it changes only under its lock.
+            lock (MyInvitations)
             {
-                    MyInvitations.Add(invite);
+                MyInvitations.Clear();
+                foreach (var invite in invites.Where(a => a.Status.Equals("invited")))
+                {
+                        MyInvitations.Add(invite);
+                }
             }
 
             // A "deleted" invite means the owner removed the album; a local copy is removed only
@@ -99,39 +103,49 @@ namespace Garvirix.Providers
             List<Guid> declined = new List<Guid>();
             List<Guid> answered = new List<Guid>();
             // A snapshot: RefreshInvites may rebuild MyInvitations while a dialog is open.
-            foreach (var invite in MyInvitations.Where(a => a.Status.Equals("invited")).ToList())
+            List<Invite> pending;
+            lock (MyInvitations) pending = MyInvitations.Where(a => a.Status.Equals("invited")).ToList();
+            try
             {
-                // Dismissing the confirm counts as Decline, so every shown invite is answered one
-                // way or the other.
-                if (await UserDialogs.Instance.ConfirmAsync($"{invite.FullName} Shared Album \"{invite.AlbumName}\"", "Invite", "Accept", "Decline"))
+                foreach (var invite in pending)
                 {
-                    cnt++;
-                    await NetworkProvider.Get($"collaborators/accept/{invite.Id}");
-                    accepted.Add(Guid.Parse(invite.AlbumId));
+                    // Dismissing the confirm counts as Decline, so every shown invite is answered one
+                    // way or the other.
+                    if (await UserDialogs.Instance.ConfirmAsync($"{invite.FullName} Shared Album \"{invite.AlbumName}\"", "Invite", "Accept", "Decline"))
+                    {
+                        cnt++;
+                        await NetworkProvider.Get($"collaborators/accept/{invite.Id}");
+                        accepted.Add(Guid.Parse(invite.AlbumId));
+                    }
+                    else
+                    {
+                        await NetworkProvider.Get($"collaborators/decline/{invite.Id}");
+                        declined.Add(Guid.Parse(invite.AlbumId));
+                    }
+                    answered.Add(invite.Id);
                 }
-                else
+                // The loading overlay appears only when albums will be fetched; HideLoading runs
+                // either way.
+                if (accepted.Count > 0)
                 {
-                    await NetworkProvider.Get($"collaborators/decline/{invite.Id}");
-                    declined.Add(Guid.Parse(invite.AlbumId));
+                    UserDialogs.Instance.ShowLoading("Loading Albums");
                 }
-                answered.Add(invite.Id);
+                foreach (var id in accepted)
+                {
+                    await RefreshAlbum(id, true);
+                    MessagingCenter.Send<object, Guid>(App.Messaging, "UpdatedAlbum", id);
+                }
             }
-            // The loading overlay appears only when albums will be fetched; HideLoading runs
-            // either way.
-            if (accepted.Count > 0)
+            finally
             {
-                UserDialogs.Instance.ShowLoading("Loading Albums");
+                // Also when a call or dialog above throws, so the overlay goes and later invitations
+                // are still prompted.
+                UserDialogs.Instance.HideLoading();
+                IsRequesting = false;
+                // The answered invites are dropped so the monitor loop stops raising "NewInvite" for
+                // them; one that arrived during a dialog stays and is offered next.
+                lock (MyInvitations) MyInvitations.RemoveAll(a => answered.Contains(a.Id));
             }
-            foreach (var id in accepted)
-            {
-                await RefreshAlbum(id, true);
-                MessagingCenter.Send<object, Guid>(App.Messaging, "UpdatedAlbum", id);
-            }
-            UserDialogs.Instance.HideLoading();
-            IsRequesting = false;
-            // The answered invites are dropped so the monitor loop stops raising "NewInvite" for
-            // them; one that arrived during a dialog stays and is offered next.
-            MyInvitations.RemoveAll(a => answered.Contains(a.Id));
         }
 
         public static async Task RefreshAll()
@@ -146,12 +160,18 @@ namespace Garvirix.Providers
                 IsRefreshing = true;
             }
 
-            await RefreshInvites();
-            await AlbumProvider.NewSynchronize();
-            await FavoritesProvider.Synchronize();
-            // The flag is released before thumbnail preloading, so a new refresh can start while
-            // thumbnails are still loading.
-            IsRefreshing = false;
+            try
+            {
+                await RefreshInvites();
+                await AlbumProvider.NewSynchronize();
+                await FavoritesProvider.Synchronize();
+            }
+            finally
+            {
+                // The flag is released before thumbnail preloading, also when a step above throws,
+                // so a new refresh can start while thumbnails are still loading.
+                IsRefreshing = false;
+            }
             // A first pass returns a count; the second pass, with true, runs only when that count
             // is above zero.
             if (await PictureProvider.PreloadThumbs(false, default(Guid)) > 0)

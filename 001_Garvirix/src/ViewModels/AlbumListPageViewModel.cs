@@ -140,11 +140,18 @@ namespace Garvirix.ViewModels
             RefreshAlbums = new DelegateCommand(async () =>
             {
                 UserDialogs.Instance.ShowLoading("Loading Albums");
-                // Clearing the last-sync mark makes RefreshAll fetch everything again instead of
-                // only recent changes.
-                await AlbumProvider.resetLastSync();
-                await RefreshProvider.RefreshAll();
-                ReloadAlbum();
+                try
+                {
+                    // Clearing the last-sync mark makes RefreshAll fetch everything again instead
+                    // of only recent changes.
+                    await AlbumProvider.resetLastSync();
+                    await RefreshProvider.RefreshAll();
+                    ReloadAlbum();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.Alert("Error fetching albums, please try again later", "Error");
+                }
                 UserDialogs.Instance.HideLoading();
             });
         }
@@ -195,7 +202,8 @@ namespace Garvirix.ViewModels
                 Reloading = true;
                 // Loading runs off the UI thread. The ObservableCollections bound to the view are
                 // changed only inside BeginInvokeOnMainThread, because collection-changed events
-                // must be raised on the main thread.
+                // must be raised on the main thread. A fetch that throws never reaches the merge,
+                // so the continuation clears the flag instead.
                 Task.Run(async () =>
                 {
                     User = await UserProvider.GetCurrentUser();
@@ -355,7 +363,7 @@ namespace Garvirix.ViewModels
                         SharedWithMeIsVisible = (SharedAlbums.Count() > 0);
                         Reloading = false;
                     });
-                });
+                }).ContinueWith(t => Reloading = false, TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 

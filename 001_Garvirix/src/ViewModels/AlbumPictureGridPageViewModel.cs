@@ -12,7 +12,7 @@ using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 namespace Garvirix.ViewModels
 {
-    public class AlbumPictureGridPageViewModel : BaseVM, INavigationAware
+    public class AlbumPictureGridPageViewModel : BaseVM, INavigationAware, IDestructible
     {
         private String permission;
         private Album _album;
@@ -256,16 +256,16 @@ namespace Garvirix.ViewModels
 
         public void ListenForJobs()
         {
-            // Polls every 500 ms for the life of the process, so the sync indicator follows the
+            // Polls every 500 ms until the page is destroyed, so the sync indicator follows the
             // upload queue and the offline banner follows connectivity without any event from
             // either service.
             Task.Run(async () =>
             {
-                while (true)
+                while (!destroyed)
                 {
                     // Waits until an album is assigned before polling; the constructor assigns an
                     // empty album, so once construction finishes this check passes at once.
-                    while (Album == null)
+                    while (Album == null && !destroyed)
                     {
 
                     }
@@ -277,6 +277,16 @@ namespace Garvirix.ViewModels
                     await Task.Delay(500);
                 }
             });
+        }
+
+        volatile bool destroyed;
+
+        /// <summary>
+        /// Stops the polling that ListenForJobs started.
+        /// </summary>
+        public void Destroy()
+        {
+            destroyed = true;
         }
 
         public async void OnNavigatingTo(NavigationParameters parameters)
@@ -391,14 +401,11 @@ namespace Garvirix.ViewModels
                                     "Take Photo",
                                     async () =>
                                     {
-                                        try
-                                        {
-                                            // The camera call is made on the main thread. Errors
-                                            // thrown inside this callback happen after the try
-                                            // block has already returned, so they are not caught
-                                            // here.
-                                            Device.BeginInvokeOnMainThread(async () => {
-                               
+                                        // The camera call is made on the main thread, and the try
+                                        // block runs inside that callback so its errors are caught.
+                                        Device.BeginInvokeOnMainThread(async () => {
+                                            try
+                                            {
                                                 var photo = await Plugin.Media.CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
                                                 {
                                                     DefaultCamera = Plugin.Media.Abstractions.CameraDevice.Rear,
@@ -410,14 +417,14 @@ namespace Garvirix.ViewModels
                                                 {
                                                     TakePhoto(photo);
                                                 }
-                                            });
-                                        }
-                                        catch (System.Exception ex)
-                                        {
-                                            Acr.UserDialogs.UserDialogs.Instance.Alert(
-                                               "Please check the app's permissions in settings", 
-                                                "Permission error", null);
-                                        }
+                                            }
+                                            catch (System.Exception ex)
+                                            {
+                                                Acr.UserDialogs.UserDialogs.Instance.Alert(
+                                                   "Please check the app's permissions in settings", 
+                                                    "Permission error", null);
+                                            }
+                                        });
                                     
                                 }
                                 , null

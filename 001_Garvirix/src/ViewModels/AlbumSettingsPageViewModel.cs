@@ -117,7 +117,7 @@ namespace Garvirix.ViewModels
 			}
 		}
 	}
-	public class AlbumSettingsPageViewModel : BaseVM, INavigationAware,  INavigatedAware, INavigatingAware
+	public class AlbumSettingsPageViewModel : BaseVM, INavigationAware,  INavigatedAware, INavigatingAware, IDestructible
     {
 		bool _isCollab = false;
         public bool IsCollaborative
@@ -184,7 +184,8 @@ namespace Garvirix.ViewModels
 
             // Any album update, including the one this page sends itself when the last
             // collaborator is removed, reloads the list.
-            MessagingCenter.Subscribe<object, Album>(App.Messaging, "UpdatedAlbum", (arg1, album) => {
+            // Subscribed as this view model, so Destroy removes this subscription alone.
+            MessagingCenter.Subscribe<object, Album>(this, "UpdatedAlbum", (arg1, album) => {
                 ReloadCollaborators();
             });
             
@@ -287,6 +288,11 @@ namespace Garvirix.ViewModels
             App.HideMenu();
         }
 
+        public void Destroy()
+        {
+            MessagingCenter.Unsubscribe<object, Album>(this, "UpdatedAlbum");
+        }
+
         public void OnNavigatedTo(NavigationParameters parameters) {
 
     	}
@@ -312,16 +318,17 @@ namespace Garvirix.ViewModels
                 return;
             }
 
-			// Runs in the background so navigation is not held up by the network calls.
-			Task.Run(async () => {
+			// Queued on the UI thread, which the bound Collaborators list needs; it is not awaited,
+			// so navigation is not held up by the network calls.
+			Device.BeginInvokeOnMainThread(async () => {
                 await ReloadCollaborators();
 			});
 		}
 
         public async Task ReloadCollaborators()
         {
-            // Guards against overlapping reloads; the flag is cleared only at the end of a
-            // successful pass.
+            // Guards against overlapping reloads; the flag is cleared at the end of a pass, or
+            // when building the list fails.
             if (Loading) return;
             Loading = true;
             NotLoading = !Loading;
@@ -364,6 +371,9 @@ namespace Garvirix.ViewModels
                 });
         
             } catch (Exception e) { 
+                // A failed fetch leaves null lists; the flag is cleared so later reloads still run.
+                Loading = false;
+                NotLoading = !Loading;
             }
         }
     }

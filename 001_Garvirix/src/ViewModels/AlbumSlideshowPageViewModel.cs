@@ -154,7 +154,8 @@ namespace Garvirix.ViewModels
                 {
                     return;
                 }
-                if (Pictures.Count() > 0 && value - 1 >= Pictures.Count())
+                // Paging to a picture in range clears the flag of the one being left.
+                if (Pictures.Count() > AlbumPosition && value < Pictures.Count())
                 {
                     
                     Pictures[AlbumPosition].IsCurrentPicture = false;
@@ -214,8 +215,8 @@ namespace Garvirix.ViewModels
             audioRecorder = Xamarin.Forms.DependencyService.Get<IAudioRecordingService>();
             audioPlayer = Xamarin.Forms.DependencyService.Get<IAudioPlaybackService>();
             this.picId = "";
-            Album album = new Album();
-            album.Pictures = new ObservableCollection<Picture>();
+            Album = new Album();
+            Album.Pictures = new ObservableCollection<Picture>();
             AlbumPosition = 0;
             IsLoading = false;
             PlaySource = "icon_play.png";
@@ -541,7 +542,8 @@ namespace Garvirix.ViewModels
             details["step"] = "16";
             try 
             {
-                var selectedPicture = Album.Pictures.FirstOrDefault(a => a.Id.ToString().Equals(picId));
+                // Without a matching picture id the slideshow opens on the first picture.
+                var selectedPicture = Album.Pictures.FirstOrDefault(a => a.Id.ToString().Equals(picId)) ?? Album.Pictures.FirstOrDefault();
                 if (selectedPicture != null)
                 {
                     details["step"] = "17";
@@ -648,7 +650,7 @@ namespace Garvirix.ViewModels
                 }
                 catch (Exception)
                 {
-                    
+                    UserDialogs.Instance.HideLoading();
                     UserDialogs.Instance.Alert("Error Image while set make as cover picture", "Error Message");
                 }
             }
@@ -671,6 +673,8 @@ namespace Garvirix.ViewModels
                     }
                     catch (Exception) 
                     {
+                        UserDialogs.Instance.HideLoading();
+                        UserDialogs.Instance.Alert("Error while deleting Audio", "Error Message");
                     }
                 }
             ));

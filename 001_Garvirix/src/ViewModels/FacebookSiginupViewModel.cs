@@ -42,7 +42,15 @@ namespace Garvirix.ViewModels
 
             FbSignupCommand = new DelegateCommand(async () =>
             {
-                HandleSignup();
+                try
+                {
+                    await HandleSignup();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    await UserDialogs.Instance.AlertAsync("There was an error sigining up", "Error");
+                }
             });
         }
 

@@ -87,7 +87,8 @@ namespace Garvirix.ViewModels
 
         public void OnNavigatingTo(NavigationParameters parameters)
         {
-                Task.Run(async () =>
+                // Queued on the UI thread, which the bound Pictures and thumbnails need.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     var pics = await FavoritesProvider.GetFavoritePictures();
                     Pictures = pics;

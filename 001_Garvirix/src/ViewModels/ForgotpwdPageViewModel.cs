@@ -38,7 +38,15 @@ namespace Garvirix.ViewModels
 
             ForgotpwdCommand = new DelegateCommand(async () =>
             {
-                HandleForgotpwd();
+                try
+                {
+                    await HandleForgotpwd();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    UserDialogs.Instance.Alert("Could not connect to garvirix server", "Network Error");
+                }
             });
             CancelCommand = new DelegateCommand(async () =>
             {

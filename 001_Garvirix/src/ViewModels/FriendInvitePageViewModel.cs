@@ -49,16 +49,20 @@ namespace Garvirix.ViewModels
 
 			InviteCommand = new DelegateCommand(async () => {
 				string number = "";
+				// A contact without a phone number has nothing to invite.
+				if (SelectedContact.Phones.Count == 0)
+					return;
 				// With several numbers the user picks one; cancelling the sheet returns the
-				// "Cancel" text, and that text is then posted as the number.
+				// "Cancel" text, and then nothing is sent.
 				if (SelectedContact.Phones.Count > 1)
 				{
 					number = await UserDialogs.Instance.ActionSheetAsync("Select a phone number", "Cancel", null, null, SelectedContact.Phones.Select(arg => arg.Number).ToArray());
+					if (number == "Cancel")
+						return;
 				}
 				else
 				{
-					// Picks the only number; the command assumes a selected contact with at least
-					// one phone.
+					// Picks the only number.
 					number = SelectedContact.Phones[0].Number;
 				}
 

@@ -117,8 +117,7 @@ namespace Garvirix.ViewModels
                 if (string.IsNullOrEmpty(OrderType))
                 {
                     await UserDialogs.Instance.AlertAsync("Please select a print type");
-                    // Reset on this early return; after the browser opens the flag stays set, so a
-                    // later tap does nothing until AlbumOrdered clears it.
+                    // Reset on this early return, and again once the browser has opened.
                     isOrdering = false;
                     return;
                 }
@@ -126,13 +125,14 @@ namespace Garvirix.ViewModels
                 string type = OrderType == "book" ? "book" : "cards"; 
 
                 // "D" formats the Guid as 32 hex digits with hyphens.
-                string url = string.Format("http://app.photo-albums.example/payment/loadCheckoutPage?albumId={0}&type={1}", Album.Id.ToString("D"), type);
+                string url = string.Format("https://app.photo-albums.example/payment/loadCheckoutPage?albumId={0}&type={1}", Album.Id.ToString("D"), type);
                 await CrossShare.Current.OpenBrowser(url, new Plugin.Share.Abstractions.BrowserOptions
                 {
                     UseSafariWebViewController = false,
                     ChromeShowTitle = true,
                     ChromeToolbarColor = new Plugin.Share.Abstractions.ShareColor { R = 0x00, B = 0x00, G = 0x00, A = 0xff }
                 });
+                isOrdering = false;
             });
 
 			CloseModalCommand = new DelegateCommand(async () => {

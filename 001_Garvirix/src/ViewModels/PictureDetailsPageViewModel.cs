@@ -110,8 +110,9 @@ namespace Garvirix.ViewModels
             // Needs a "picture" parameter; other code here reads Picture.Id without a null check.
             Picture = (Picture)parameters["picture"];
 
-            // Image and comment loading run on a worker thread and are not awaited.
-            Task.Run(async () =>
+            // Image and comment loading are queued on the UI thread, which the bound Comments and
+            // NoComments need, and are not awaited.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 await Picture.LoadWebImageAsync();
                 await refresh();

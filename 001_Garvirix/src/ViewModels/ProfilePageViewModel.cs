@@ -272,7 +272,9 @@ namespace Garvirix.ViewModels
                 var path = photo.Path;
                 var pth2 = photo.AlbumPath;
 
-                photo.GetStream().CopyTo(ms);
+                using (var stream = photo.GetStream())
+                    stream.CopyTo(ms);
+                photo.Dispose();
                 var data = ms.ToArray();
                 var resizer = DependencyService.Get<IImageResizer>();
                 // Scales the photo to a 200-pixel width; height 0 is passed to the resizer, which

@@ -286,7 +286,8 @@ namespace Garvirix.ViewModels
                         {
                             if (contact.Emails.Any())
                             {
-                                foreach (var email in contact.Emails)
+                                // An entry without an address has nothing to invite.
+                                foreach (var email in contact.Emails.Where(e => e.Address != null))
                                 {
                                     var sc = new GarvirixContact()
                                     {

@@ -88,9 +88,15 @@ namespace Garvirix.ViewModels
 
             SignupCommand = new DelegateCommand(async () =>
             {
-                // Not awaited; the command finishes at once, and exceptions from HandleSignup stay
-                // in its returned task.
-                HandleSignup();
+                try
+                {
+                    await HandleSignup();
+                }
+                catch (Exception)
+                {
+                    UserDialogs.Instance.HideLoading();
+                    UserDialogs.Instance.Alert("Looks like we had a problem", "Oops!", null);
+                }
             });
 
             FbCommand = new DelegateCommand(async () =>
@@ -160,8 +166,14 @@ namespace Garvirix.ViewModels
             // The loading overlay appears only after the email check has returned.
             UserDialogs.Instance.ShowLoading();
 
-            // A null reply and a failure are both reported as an existing email.
-            if (result == null || (bool)result["success"] == false)
+            // A null reply is a failed request; only the server's answer reports an existing email.
+            if (result == null)
+            {
+                UserDialogs.Instance.HideLoading();
+                UserDialogs.Instance.Alert("Looks like we had a problem", "Oops!", null);
+                return;
+            }
+            if ((bool)result["success"] == false)
             {
                 UserDialogs.Instance.HideLoading();
                 UserDialogs.Instance.Alert("Email Already Exists", "Validation Error", null);

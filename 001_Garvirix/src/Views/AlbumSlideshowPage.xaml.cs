@@ -149,6 +149,9 @@ namespace Garvirix.Views
 
         public void Destroy()
         {
+            foreach (var message in new[] { "ShowRecordingUI", "HidePlayButton", "ShowPlayButton", "HideRecordingUI", "Cleanup" })
+                MessagingCenter.Unsubscribe<AlbumSlideshowPageViewModel>(this, message);
+            MessagingCenter.Unsubscribe<AlbumSlideshowPageViewModel, int>(this, "SetPosition");
         }
     }
 }

@@ -20,7 +20,8 @@ namespace Garvirix.Views
             base.OnAppearing();
 
             // i runs from 1 to 9, giving nine picture URLs; each string converts implicitly to an
-            // ImageSource.
+            // ImageSource. The list is refilled on each appearance, not appended to.
+            Photos.Clear();
             for (int i = 1; i < 10; i++)
                 Photos.Add($"http://lorempixel.com/400/800/sports/{i}/Pic{i}");
 
