@@ -269,7 +269,8 @@ namespace Garvirix.Providers
                     bool success = false;
                     try
                     {   
-                        // The key and secret come from the SDK's own settings (AWS_ACCESS_KEY_ID, AWS_SECRET_ACCESS_KEY), not from this code.
+                        // The key and secret come from the SDK's own settings (AWS_ACCESS_KEY_ID,
+                        // AWS_SECRET_ACCESS_KEY), not from this code.
                         AmazonSimpleNotificationServiceClient snsClient = new AmazonSimpleNotificationServiceClient(RegionEndpoint.USEast1);
                         string customData = String.Format("{0} {1},{2},{3}", user.FirstName, user.LastName, user.Email, user.Id);
                         var createPlatformEndpointResponse = await snsClient.CreatePlatformEndpointAsync(new CreatePlatformEndpointRequest
