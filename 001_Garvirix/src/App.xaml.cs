@@ -22,7 +22,7 @@ namespace Garvirix
 {
 	public partial class App : PrismApplication
 	{
-        public static string mtyp;
+        public static string AudioFileExtension;
 		public App() : base() 
 		{
             // InitializeComponent loads the resource dictionary from App.xaml; OnInitialized calls
@@ -71,11 +71,11 @@ namespace Garvirix
             // Recorded audio file extension: ".m4a" on iOS, ".aac" elsewhere.
             if(Device.RuntimePlatform == "iOS")
             {
-                mtyp = ".m4a";
+                AudioFileExtension = ".m4a";
             }
             else
             {
-                mtyp = ".aac";
+                AudioFileExtension = ".aac";
             }
 
             // A stored token counts as signed in. The absolute "/Nav/HomePage" path replaces the

@@ -15,7 +15,7 @@ namespace Garvirix
     {
         /// <summary>
         /// Stores the raw bytes first, then each resize on its own, so a failed resize leaves the
-        /// others in place (GetThumbForPicture builds a missing one later).
+        /// others in place (GetSourceForPicture builds a missing one later).
         /// </summary>
         public static async Task CreateAndSaveLocalSources(Picture pic, byte[] data)
         {
@@ -28,7 +28,7 @@ namespace Garvirix
         /// Returns the requested variant; a missing Thumb or Web is made from the raw bytes and
         /// cached. Never null: without any bytes the source holds an empty array.
         /// </summary>
-        public static async Task<PictureSource> GetThumbForPicture(Picture pic, PictureSourceType type)
+        public static async Task<PictureSource> GetSourceForPicture(Picture pic, PictureSourceType type)
         {
             var source = await Load(type, pic.Id);
             if (source != null)

@@ -28,8 +28,9 @@ namespace Garvirix
 
 
 		/// <summary>
-		/// Returns true only when both the Picture_{AudioId} folder and its SoundFile{App.mtyp}
-		/// file exist; a missing folder short-circuits before the file check.
+		/// Returns true only when both the Picture_{AudioId} folder and its
+		/// SoundFile{App.AudioFileExtension} file exist; a missing folder short-circuits before the
+		/// file check.
 		/// </summary>
 		public static async Task<bool> CheckExists (Models.Picture pic)
 		{ 
@@ -38,10 +39,7 @@ namespace Garvirix
 			if (await rootFolder.CheckExistsAsync ($"Picture_{pic.AudioId}") != ExistenceCheckResult.FolderExists)
 				return false;
 
-			var sfile = await (await rootFolder.GetFolderAsync ($"Picture_{pic.AudioId}")).CheckExistsAsync ($"SoundFile{App.mtyp}");
-
-
-			return sfile == ExistenceCheckResult.FileExists;
+			return await (await rootFolder.GetFolderAsync ($"Picture_{pic.AudioId}")).CheckExistsAsync ($"SoundFile{App.AudioFileExtension}") == ExistenceCheckResult.FileExists;
 		}
 
 		/// <summary>
@@ -56,10 +54,10 @@ namespace Garvirix
 				return null;
 
 			var folder = await rootFolder.GetFolderAsync ($"Picture_{pic.AudioId}");
-			if (await folder.CheckExistsAsync ($"SoundFile{App.mtyp}") != ExistenceCheckResult.FileExists)
+			if (await folder.CheckExistsAsync ($"SoundFile{App.AudioFileExtension}") != ExistenceCheckResult.FileExists)
 				return null;
 
-			return await folder.GetFileAsync ($"SoundFile{App.mtyp}");
+			return await folder.GetFileAsync ($"SoundFile{App.AudioFileExtension}");
 		}
 
 		/// <summary>
@@ -90,8 +88,8 @@ namespace Garvirix
 
 			// ReplaceExisting truncates an older recording, so a shorter download leaves no
 			// trailing bytes.
-			var tempFile = await folder.CreateFileAsync ($"SoundFile{App.mtyp}", CreationCollisionOption.ReplaceExisting);
-			var outStream = await tempFile.OpenAsync (PCLStorage.FileAccess.ReadAndWrite);
+			var soundFile = await folder.CreateFileAsync ($"SoundFile{App.AudioFileExtension}", CreationCollisionOption.ReplaceExisting);
+			var outStream = await soundFile.OpenAsync (PCLStorage.FileAccess.ReadAndWrite);
 
 			try {
 				await outStream.WriteAsync (soundBytes, 0, soundBytes.Length);
@@ -111,14 +109,14 @@ namespace Garvirix
 		public static async Task GetPermission ()
 		{
 			var micStatus = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Microphone);
-			var filesystem = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Storage);
+			var storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Storage);
 
 
 			if ((micStatus != PermissionStatus.Granted) ||
-				(filesystem != PermissionStatus.Granted)) {
+				(storageStatus != PermissionStatus.Granted)) {
 				var results = await CrossPermissions.Current.RequestPermissionsAsync (new [] { Permission.Microphone, Permission.Storage });
 				micStatus = results [Permission.Microphone];
-				filesystem = results [Permission.Storage];
+				storageStatus = results [Permission.Storage];
 			}
 
 
@@ -129,20 +127,20 @@ namespace Garvirix
 		public static async Task StartRecording (Models.Picture pic)
 		{
 			var micStatus = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Microphone);
-			var filesystem = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Storage);
+			var storageStatus = await CrossPermissions.Current.CheckPermissionStatusAsync (Permission.Storage);
 
 
 			// Both permissions must be granted before recording; a single denial sends the user to
 			// the Permission Denied alert.
 			if ((micStatus != PermissionStatus.Granted) ||
-			    (filesystem != PermissionStatus.Granted)) {
+			    (storageStatus != PermissionStatus.Granted)) {
 				var results = await CrossPermissions.Current.RequestPermissionsAsync (new [] { Permission.Microphone, Permission.Storage });
 				micStatus = results [Permission.Microphone];
-				filesystem = results [Permission.Storage];
+				storageStatus = results [Permission.Storage];
 			}
 
 			if (micStatus == PermissionStatus.Granted &&
-			    filesystem == PermissionStatus.Granted) {
+			    storageStatus == PermissionStatus.Granted) {
 
 				try {
 
@@ -154,7 +152,7 @@ namespace Garvirix
 
 					await audioRecorder.PrepareForRecording ();
 
-					await audioRecorder.StartRecording (folder.Path, $"SoundFile{App.mtyp}");
+					await audioRecorder.StartRecording (folder.Path, $"SoundFile{App.AudioFileExtension}");
 				} catch (System.Exception e) {
 					Acr.UserDialogs.UserDialogs.Instance.Alert ("Please check the app's permissions in settings", "Permission error");
 
@@ -188,8 +186,8 @@ namespace Garvirix
 
 					// ReplaceExisting lets a new recording overwrite the previous SoundFile for
 					// the picture.
-					await tempFile.MoveAsync ($"{folder.Path}/SoundFile{App.mtyp}", NameCollisionOption.ReplaceExisting);
-					var files = await folder.GetFilesAsync ();
+					await tempFile.MoveAsync ($"{folder.Path}/SoundFile{App.AudioFileExtension}", NameCollisionOption.ReplaceExisting);
+					await folder.GetFilesAsync ();
 
 
 					break;

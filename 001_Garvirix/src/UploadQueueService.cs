@@ -157,7 +157,7 @@ namespace Garvirix
                 }
                 else
                 {
-                    form.Add(new ByteArrayContent(data), "item_upload", $"{job.AudioId}{App.mtyp}");
+                    form.Add(new ByteArrayContent(data), "item_upload", $"{job.AudioId}{App.AudioFileExtension}");
                     reply = await NetworkProvider.Post<JObject>($"Images/addaudio/{job.PictureId}", form);
                 }
                 if (reply == null)
@@ -218,9 +218,9 @@ namespace Garvirix
             if (await rootFolder.CheckExistsAsync($"Picture_{audioId}") != ExistenceCheckResult.FolderExists)
                 return null;
             var folder = await rootFolder.GetFolderAsync($"Picture_{audioId}");
-            if (await folder.CheckExistsAsync($"SoundFile{App.mtyp}") != ExistenceCheckResult.FileExists)
+            if (await folder.CheckExistsAsync($"SoundFile{App.AudioFileExtension}") != ExistenceCheckResult.FileExists)
                 return null;
-            return File.ReadAllBytes((await folder.GetFileAsync($"SoundFile{App.mtyp}")).Path);
+            return File.ReadAllBytes((await folder.GetFileAsync($"SoundFile{App.AudioFileExtension}")).Path);
         }
 
         private static async Task LoadQueue()

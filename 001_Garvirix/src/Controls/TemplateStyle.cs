@@ -6,7 +6,7 @@ namespace Garvirix.Controls
     public delegate void ObjectCallbackHandler(object obj);
 
     /// <summary>
-    /// The two appearance variants a template can take.
+    /// The appearance variants a template can take.
     /// </summary>
     public enum TemplateStyle
     {

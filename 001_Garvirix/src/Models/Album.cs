@@ -118,17 +118,17 @@ namespace Garvirix.Models
         User Owner { get; set; }
 
         [JsonIgnore]
-        private ImageSource _source;
+        private ImageSource _thumbnail;
 
         [JsonIgnore]
         public ImageSource Thumbnail {
             get
             {
-                return _source;
+                return _thumbnail;
             }
             set
             {
-                SetProperty(ref _source, value);
+                SetProperty(ref _thumbnail, value);
             }
         }
 

@@ -83,7 +83,7 @@ namespace Garvirix.Models
         private Dictionary<PictureSourceType, ImageSource> _cacheSources = new Dictionary<PictureSourceType, ImageSource>();
 
         [JsonIgnore]
-        private ImageSource _tempSource = "Loader.png";
+        private ImageSource _source = "Loader.png";
         [JsonProperty("deleted")]
         private bool _isDeleted;
 
@@ -130,8 +130,8 @@ namespace Garvirix.Models
         [JsonIgnore]
         public ImageSource Source
         {
-            get { return _tempSource; }
-            set { SetProperty(ref _tempSource, value); }
+            get { return _source; }
+            set { SetProperty(ref _source, value); }
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace Garvirix.Models
             {
                 if (_cacheSources[PictureSourceType.Raw] == null)
                 {
-                    var picData = await PictureSourceProvider.GetThumbForPicture(this, PictureSourceType.Raw);
+                    var picData = await PictureSourceProvider.GetSourceForPicture(this, PictureSourceType.Raw);
                     // The lambda builds a fresh stream each time the image source is read, so the
                     // same bytes can be decoded more than once.
                     _cacheSources[PictureSourceType.Raw] =  ImageSource.FromStream(() => new System.IO.MemoryStream(picData.Data));
@@ -204,7 +204,7 @@ namespace Garvirix.Models
                 }
                 else if (IsLocal)
                 {
-                    var picData = await PictureSourceProvider.GetThumbForPicture(this, PictureSourceType.Web);
+                    var picData = await PictureSourceProvider.GetSourceForPicture(this, PictureSourceType.Web);
                     Source = ImageSource.FromStream(() => new System.IO.MemoryStream(picData.Data));
                     // Only pictures read from the device are stored under "Web_" plus the id
                     // without dashes, e.g. "Web_3f2a...".
@@ -240,7 +240,7 @@ namespace Garvirix.Models
                 }
                 else if (IsLocal)
                 {
-                    var picData = await PictureSourceProvider.GetThumbForPicture(this, PictureSourceType.Thumb);
+                    var picData = await PictureSourceProvider.GetSourceForPicture(this, PictureSourceType.Thumb);
                     Source = ImageSource.FromStream(() => new System.IO.MemoryStream(picData.Data));
                 }
                 else
@@ -272,7 +272,7 @@ namespace Garvirix.Models
             _cacheSources[PictureSourceType.Web] = null;
             // The field is set directly and then overwritten by Source = null, so listeners only
             // see the null.
-            _tempSource = _cacheSources[PictureSourceType.Thumb];
+            _source = _cacheSources[PictureSourceType.Thumb];
             Source = null;
         }
 
@@ -301,9 +301,9 @@ namespace Garvirix.Models
                 // gives "abc123"; it is computed once and kept even if the URL later changes.
                 if(_AudioId == null && !string.IsNullOrEmpty(AudioStreamUrl))
                 {
-                    var ss = AudioStreamUrl.Split('/');
-                    var sss = ss[ss.Length - 1].Split('.');
-                    _AudioId = sss[0];
+                    var segments = AudioStreamUrl.Split('/');
+                    var nameParts = segments[segments.Length - 1].Split('.');
+                    _AudioId = nameParts[0];
                 }
                 return _AudioId; 
             }

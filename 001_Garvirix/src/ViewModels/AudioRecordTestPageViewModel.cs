@@ -42,11 +42,11 @@ namespace Garvirix.ViewModels
 			{
 				UserDialogs.Instance.ShowLoading("Downloading");
 				// A new Guid each time, so each download is stored under its own id; the file name
-				// suffix comes from App.mtyp.
+				// suffix comes from App.AudioFileExtension.
 				var pic = new Picture
 				{
 					Id = Guid.NewGuid(),
-					AudioStreamUrl = "https://media.photo-albums.example/5b27b88a-38ef-4f3d-9c85-9dabd7c05c1f" + App.mtyp
+					AudioStreamUrl = "https://media.photo-albums.example/5b27b88a-38ef-4f3d-9c85-9dabd7c05c1f" + App.AudioFileExtension
 				};
 
 				// Downloads first, then loads, so SoundFile is set before it is played.
@@ -54,8 +54,7 @@ namespace Garvirix.ViewModels
                 await pic.LoadSoundFileAsync();
 				UserDialogs.Instance.HideLoading();
 
-				var file = pic.SoundFile ;
-				await player.Play(file.Path);
+				await player.Play(pic.SoundFile.Path);
 			});
 		}
 	}
