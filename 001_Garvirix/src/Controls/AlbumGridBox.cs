@@ -45,8 +45,7 @@ namespace Garvirix.Controls
 
 		private void OnAlbumChanged(object oldObj, object newObj)
 		{
-			var alb = newObj as Album;
-			Layout(alb);
+			Layout(newObj as Album);
 		}
 
 		private void Layout(Album alb)

@@ -49,8 +49,7 @@ namespace Garvirix.Controls
         void OnChanged(object newList)
         {
             // The value must be IList<Picture>.
-            var list = newList as System.Collections.Generic.IList<Picture>;
-            Layout(list);
+            Layout(newList as System.Collections.Generic.IList<Picture>);
         }
 
         void Layout(IList<Picture> list)

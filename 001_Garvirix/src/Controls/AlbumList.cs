@@ -93,8 +93,7 @@ namespace Garvirix.Controls
 
         void OnChanged(object newList)
         {
-            var list = newList as System.Collections.IList;
-            Layout(list);
+            Layout(newList as System.Collections.IList);
         }
 
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
@@ -119,13 +118,13 @@ namespace Garvirix.Controls
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            View topGradient = new BoxView
+            View background = new BoxView
             {
-                BackgroundColor = Color.FromRgb(0, 191, 176)
+                BackgroundColor = CommonStyleProvider.Colors.Buttons.Info
             };
             // Proportional rectangle (0,0,1,1) with AbsoluteLayoutFlags.All stretches the colour
             // over the whole tile.
-            layout.Children.Add(topGradient, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            layout.Children.Add(background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
             Label nameLabel = new Label
             {
@@ -223,7 +222,7 @@ namespace Garvirix.Controls
             width = Math.Max(width, 100);
 
             // Items must be Album objects; the list is read through IList<Album>.
-            var stream = list as System.Collections.Generic.IList<Album>;
+            var albums = list as System.Collections.Generic.IList<Album>;
             // One extra slot is counted for the add tile. 5 albums need ceil(6/4) = 2 rows; 8
             // albums need ceil(9/4) = 3.
             int numRows = (int)Math.Ceiling((list.Count + 1) / 4f);
@@ -240,7 +239,7 @@ namespace Garvirix.Controls
                 for (int j = 0; j < 4; j++)
                 {
                     // Skip(albumCount) walks to the next album; the first null ends the loop.
-                    Album album = stream.Skip(albumCount).FirstOrDefault();
+                    Album album = albums.Skip(albumCount).FirstOrDefault();
                     if (album == null)
                     {
                         // The add tile takes the first free cell after the last album, and only
@@ -253,9 +252,8 @@ namespace Garvirix.Controls
                         done = true;
                         break;
                     }
-                    View albumView = MakeAlbumView(album);
                     // Grid.Children.Add takes the column first, then the row.
-                    Children.Add(albumView, j, i);
+                    Children.Add(MakeAlbumView(album), j, i);
                     albumCount++;
                 }
                 if (done) { break; }

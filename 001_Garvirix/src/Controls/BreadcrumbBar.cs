@@ -38,8 +38,7 @@ namespace Garvirix.Controls
 		private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
 		{
 			BreadcrumbBar control = (BreadcrumbBar)bindable;
-			BreadcrumbBinding[] crumbs = (BreadcrumbBinding[])newValue;
-			control.Draw(crumbs);
+			control.Draw((BreadcrumbBinding[])newValue);
 		}
 
 		public void Draw(BreadcrumbBinding[] crumbs)

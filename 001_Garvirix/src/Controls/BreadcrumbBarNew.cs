@@ -42,21 +42,21 @@ namespace Garvirix.Controls
 		private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
 		{
 			BreadcrumbBarNew control = (BreadcrumbBarNew)bindable;
-			ObservableStack<BreadcrumbBinding> array = (ObservableStack<BreadcrumbBinding>)newValue;
+			ObservableStack<BreadcrumbBinding> stack = (ObservableStack<BreadcrumbBinding>)newValue;
 			if (oldValue != null)
 				((ObservableStack<BreadcrumbBinding>)oldValue).CollectionChanged -= control.redraw;
 			// A null stack clears the crumbs.
-			control.Draw(array);
+			control.Draw(stack);
 
-			if (array == null)
+			if (stack == null)
 				return;
 
 			//and when the items change on the items source...
 			control.redraw = (object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) =>
 			{
-				control.Draw(array);
+				control.Draw(stack);
 			};
-			array.CollectionChanged += control.redraw;
+			stack.CollectionChanged += control.redraw;
 		}
 
 		public void Draw(ObservableStack<BreadcrumbBinding> crumbs)

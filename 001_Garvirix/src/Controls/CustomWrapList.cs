@@ -56,7 +56,7 @@ namespace Garvirix.Controls
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        control.OnChanged(newValue as IList);
+                        control.OnChanged(newValue);
                     });
                 };
                 incc.CollectionChanged += control.rebuild;
@@ -68,8 +68,7 @@ namespace Garvirix.Controls
 
         private void OnChanged(object newList)
         {
-            var list = newList as IList;
-            this.Layout(list);
+            this.Layout(newList as IList);
         }
 
         private void Layout(IList list)

@@ -28,8 +28,8 @@ namespace Garvirix.Controls
 			HorizontalOptions = LayoutOptions.FillAndExpand;
 			VerticalOptions = LayoutOptions.FillAndExpand;
 
-			var image = new BoxView{ BackgroundColor = CommonStyleProvider.Colors.Buttons.Info};
-			Children.Add(image, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+			var background = new BoxView{ BackgroundColor = CommonStyleProvider.Colors.Buttons.Info};
+			Children.Add(background, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 			textLabel = new Label
 			{
 				Text = Text,
@@ -53,8 +53,7 @@ namespace Garvirix.Controls
 
 		private void OnChanged(object newObj)
 		{
-			var text = newObj as string;
-			textLabel.Text = text;
+			textLabel.Text = newObj as string;
 		}
 	}
 }

@@ -51,9 +51,8 @@ namespace Garvirix.Controls
 		{
 			var control = (HighlightContainer)bindable;
 
-			var isHighLighted = newValue;
 			// A bool value is never null, so this check never returns.
-			if (isHighLighted == null)
+			if (newValue == null)
 				return;
 
 			control.Draw((bool)newValue);

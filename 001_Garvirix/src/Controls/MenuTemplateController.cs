@@ -146,9 +146,8 @@ namespace Garvirix.Controls
                     stream.CopyTo(memoryStream);
                 photo.Dispose();
 
-                var pictureData = memoryStream.ToArray();
                 var paras = new Prism.Navigation.NavigationParameters();
-                paras.Add("pictureData", pictureData);
+                paras.Add("pictureData", memoryStream.ToArray());
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await App.Navigation.NavigateAsync("AddPictureToAlbumPage", paras, useModalNavigation: true);

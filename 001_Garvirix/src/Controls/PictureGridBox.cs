@@ -44,9 +44,7 @@ namespace Garvirix.Controls
 		private void OnChanged(object newObj)
 		{
 			// A value that is not a Picture becomes null here, and Layout then throws.
-			var pic = newObj as Picture;
-
-			Layout(pic);
+			Layout(newObj as Picture);
 		}
 
 		private void Layout(Picture pic)

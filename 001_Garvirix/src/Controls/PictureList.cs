@@ -60,8 +60,7 @@ namespace Garvirix.Controls
 
 		private void OnChanged(object newList)
 		{
-			var list = newList as System.Collections.IList;
-			Layout(list);
+			Layout(newList as System.Collections.IList);
 		}
 
 		/// <summary>
@@ -102,8 +101,8 @@ namespace Garvirix.Controls
 					background.SetBinding(CachedImage.SourceProperty, new Binding { Source = picture, Path = "Source" }));
 			});
 
-			var checkbutton = new TapGestureRecognizer();
-			checkbutton.Tapped += (sender, e) =>
+			var tapGestureRecognizer = new TapGestureRecognizer();
+			tapGestureRecognizer.Tapped += (sender, e) =>
 			{
 				// Taps are ignored while no command is bound.
 				if (ItemSelectedCommand != null)
@@ -111,7 +110,7 @@ namespace Garvirix.Controls
 					ItemSelectedCommand.Execute(picture);
 				}
 			};
-			wrapperView.GestureRecognizers.Add(checkbutton);
+			wrapperView.GestureRecognizers.Add(tapGestureRecognizer);
 
 			return wrapperView;
 		}
@@ -134,12 +133,12 @@ namespace Garvirix.Controls
 
 			// The list must also implement IList<Picture>; otherwise the cast yields null and the
 			// loop throws.
-			foreach (var obj in list as System.Collections.Generic.IList<Picture>)
+			foreach (var picture in list as System.Collections.Generic.IList<Picture>)
 			{
-				var pic = MakePictureView(obj);
-				pic.WidthRequest = width;
-				pic.HeightRequest = width;
-				Children.Add(pic);
+				var tile = MakePictureView(picture);
+				tile.WidthRequest = width;
+				tile.HeightRequest = width;
+				Children.Add(tile);
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace Garvirix.Controls
                                                                          declaringType: typeof(PinchToZoomContainer),
                                                                          defaultValue: default(bool),
                                                                          defaultBindingMode: BindingMode.TwoWay,
-                                                                         propertyChanged: HandleImageChanged);
+                                                                         propertyChanged: HandleActiveViewChanged);
 
         // Gestures seem to fire when the page loses focus. So we set it here and respond accordingly and reset the image
         public bool ActiveView
@@ -45,15 +45,15 @@ namespace Garvirix.Controls
         /// A change made through a binding goes through SetValue, not the CLR setter, so the reset
         /// is repeated here.
         /// </summary>
-        private static void HandleImageChanged(BindableObject bindable, object oldValue, object newValue)
+        private static void HandleActiveViewChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var extendedView = (PinchToZoomContainer)bindable;
+            var container = (PinchToZoomContainer)bindable;
             if (newValue == null)
             {
                 return;
             }
 
-            extendedView.resetImage((bool)newValue);
+            container.resetImage((bool)newValue);
         }
 
         public void resetImage(bool isActive)
@@ -138,12 +138,12 @@ namespace Garvirix.Controls
                 var relativeX = (Content.X + xOffset) / Width;
                 // This is the ratio of the view width to the content width at the starting scale,
                 // used to map ScaleOrigin into content units.
-                var addedWidth = Width / (Content.Width * startScale);
-                var right = (e.ScaleOrigin.X - relativeX) * addedWidth;
+                var widthRatio = Width / (Content.Width * startScale);
+                var right = (e.ScaleOrigin.X - relativeX) * widthRatio;
 
                 var relativeY = (Content.Y + yOffset) / Height;
-                var addedHeight = Height / (Content.Height * startScale);
-                var down = (e.ScaleOrigin.Y - relativeY) * addedHeight;
+                var heightRatio = Height / (Content.Height * startScale);
+                var down = (e.ScaleOrigin.Y - relativeY) * heightRatio;
 
                 // This shifts the saved offset by how far the pinch point moves as the scale grows
                 // from startScale to currentScale.

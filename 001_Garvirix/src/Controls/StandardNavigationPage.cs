@@ -11,7 +11,7 @@ namespace Garvirix.Controls
     {
         public StandardNavigationPage() : base()
         {
-            BarBackgroundColor = Color.FromRgb(33,33,33);
+            BarBackgroundColor = CommonStyleProvider.Colors.Navigation.Background;
             BarTextColor = Color.White;
         }
         protected override void OnAppearing()

@@ -45,12 +45,12 @@ namespace Garvirix.Controls
         void OnChanged(object newList)
         {
             // The list is expected to hold User items.
-            var cells = newList as IList<User>;
+            var users = newList as IList<User>;
 
             // Rows are rebuilt from scratch on each new list, not merged with the old ones.
             Children.Clear();
 
-            foreach (var user in cells)
+            foreach (var user in users)
             {
                 Children.Add(makeCell(user));
             }

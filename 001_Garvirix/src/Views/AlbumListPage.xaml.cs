@@ -36,11 +36,11 @@ namespace Garvirix.Views
 
 		async void Grid_LongPressing(object sender, LongPressEventArgs e)
 		{
-			Album a = e.Sender.LongPressingCommandParameter as Album;
+			Album album = e.Sender.LongPressingCommandParameter as Album;
 			// Assumes the binding context is an AlbumListPageViewModel; otherwise viewModel is
 			// null and the call throws.
 			var viewModel = this.BindingContext as AlbumListPageViewModel;
-			viewModel.OnLongPressClicked(a);
+			viewModel.OnLongPressClicked(album);
 		}
 
 

@@ -6,7 +6,7 @@ namespace Garvirix.Views
     {
         public AlbumSettingsPage()
         {
-            // Must run first, because LoadingBackground and LoadingColor are created from the XAML
+            // Must run first, because LoadingBackground and LoadingIndicator are created from the XAML
             // here and are null before it.
             InitializeComponent();
 
@@ -16,12 +16,12 @@ namespace Garvirix.Views
             {
                 // A black spinner stays visible against the white page.
                 LoadingBackground.BackgroundColor = Color.White;
-                LoadingColor.Color = Color.Black;
+                LoadingIndicator.Color = Color.Black;
             }
             else
             {
                 LoadingBackground.BackgroundColor = Color.White;
-                LoadingColor.Color = Color.Black;
+                LoadingIndicator.Color = Color.Black;
             }
 
         }

@@ -17,7 +17,6 @@ namespace Garvirix.Views
         {
             InitializeComponent();
             App.AddMenuItems(this);
-            var template = ControlTemplate;
         }
 
         async void Handle_Refresh(object sender, EventArgs e)

@@ -24,10 +24,9 @@ namespace Garvirix.Views
 
 			MessagingCenter.Subscribe<Garvirix.ViewModels.PictureDetailsPageViewModel>(this, "ForceListToBottom", (obj) => { 
 
-				var items = Listy.ItemsSource as System.Collections.IList;
+				var items = CommentsList.ItemsSource as System.Collections.IList;
 				// Assumes Comments is a non-empty IList; with no comments the index is -1.
-				var item = items [items.Count - 1];
-				Listy.ScrollTo (item, ScrollToPosition.End, true);
+				CommentsList.ScrollTo (items [items.Count - 1], ScrollToPosition.End, true);
 			});
 
 		}
