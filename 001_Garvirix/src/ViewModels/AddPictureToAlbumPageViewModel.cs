@@ -29,12 +29,9 @@ namespace Garvirix.ViewModels
                 // The picture is created first because its result is what gets added to the album.
                 var picture = await PictureProvider.CreateAndSavePicture(Data);
                 await AlbumProvider.AddPictureToAlbum(id, picture, true);
-                var albumid = obj.Id.ToString();
-                var pictureid = picture.Id.ToString();
                 // An absolute path that rebuilds the stack as Nav, HomePage, AlbumListPage, then
                 // the grid for the chosen album.
-                var depth = string.Format("/Nav/HomePage/AlbumListPage/AlbumPictureGridPage?albumId={0}", albumid);
-                await this._navigation.NavigateAsync(depth);
+                await this._navigation.NavigateAsync(string.Format("/Nav/HomePage/AlbumListPage/AlbumPictureGridPage?albumId={0}", id));
             });
         }
 

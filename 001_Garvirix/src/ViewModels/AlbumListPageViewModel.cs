@@ -378,8 +378,7 @@ namespace Garvirix.ViewModels
             {
                 options.Add(new ActionSheetOption("Leave Album", async () =>
                 {
-                    var result = await UserDialogs.Instance.ConfirmAsync("Are you sure you want to leave");
-                    if (result)
+                    if (await UserDialogs.Instance.ConfirmAsync("Are you sure you want to leave"))
                     {
                         await AlbumProvider.LeaveAlbum(album);
                         ReloadAlbum();
@@ -391,8 +390,7 @@ namespace Garvirix.ViewModels
             {
                 options.Add(new ActionSheetOption("Delete Album", async () =>
                 {
-                    var result = await UserDialogs.Instance.ConfirmAsync("Are you sure you want to delete");
-                    if (result)
+                    if (await UserDialogs.Instance.ConfirmAsync("Are you sure you want to delete"))
                     {
                         await DeleteAlbum(album);
                     }

@@ -79,14 +79,13 @@ namespace Garvirix.ViewModels
             // The subscriber is this view model, so only messages sent with this instance as
             // sender reach the handler. The removal runs on the main thread because Album.Pictures
             // is bound to the grid.
-            MessagingCenter.Subscribe<AlbumPictureGridPageViewModel, Guid>(this, "RemovePicture", (arg1, arg2) =>
+            MessagingCenter.Subscribe<AlbumPictureGridPageViewModel, Guid>(this, "RemovePicture", (arg1, pictureId) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // FirstOrDefault yields null when the id is not in the list; Remove(null) then
                     // finds nothing and the list stays unchanged.
-                    var onDeletePicture = Album.Pictures.Where(p => p.Id == arg2).FirstOrDefault();
-                    Album.Pictures.Remove(onDeletePicture);
+                    Album.Pictures.Remove(Album.Pictures.Where(p => p.Id == pictureId).FirstOrDefault());
                     IsOrderVisible = Album.Pictures.Count() > 0;
                     MessagingCenter.Send(callback, "UpdatedAlbum");
                 });
@@ -166,8 +165,7 @@ namespace Garvirix.ViewModels
                  // whether or not they confirm.
                  if (!album.IsPublic)
                  {
-                     var result = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Your album is not public and may not be viewable by non-freinds");
-                     if (result) await _navigation.NavigateAsync($"AlbumSettingsPage?albumId={Album.Id.ToString()}");
+                     if (await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Your album is not public and may not be viewable by non-freinds")) await _navigation.NavigateAsync($"AlbumSettingsPage?albumId={Album.Id.ToString()}");
                      return;
                  }
 
@@ -342,17 +340,14 @@ namespace Garvirix.ViewModels
             {
                 return;
             }
-            Album fullAlbum = await AlbumProvider.GetAlbum(album.Id.ToString());
-
-            this.Album = fullAlbum;
+            this.Album = await AlbumProvider.GetAlbum(album.Id.ToString());
             User = await UserProvider.GetCurrentUser();
             // Ownership is compared using the album that was passed in, not the refetched copy.
             IsOwner = album.CreatorId == User.Id;
             IsNotOwner = !IsOwner;
             Title = Album.Title;
 
-            var items = await PictureProvider.GetPicturesForAlbum(this.Album);
-            var newPictures = new ObservableCollection<Picture>(items);
+            var newPictures = new ObservableCollection<Picture>(await PictureProvider.GetPicturesForAlbum(this.Album));
 
             // Thumbnails load one at a time, and all of them before the list is assigned, so the
             // grid receives the full set at once.

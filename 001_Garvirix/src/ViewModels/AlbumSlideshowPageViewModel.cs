@@ -628,7 +628,6 @@ namespace Garvirix.ViewModels
     }
     public async Task MenuOptions()
     {
-        var parameters = new NavigationParameters();
         // The id is captured when the sheet opens. The cover action therefore uses this picture
         // even if the user pages on before choosing.
         var imageid = SelectedPicture.Id;
@@ -714,7 +713,6 @@ namespace Garvirix.ViewModels
 
     private async Task PlayAudio()
     {
-        bool success = false;
         try
         {
             if (SelectedPicture == null)
@@ -727,7 +725,7 @@ namespace Garvirix.ViewModels
             if (await SoundProvider.CheckExists(SelectedPicture))
             {
                 var sound = await SoundProvider.GetSoundFile(SelectedPicture);
-                success = await audioPlayer.Play(sound.Path);
+                await audioPlayer.Play(sound.Path);
             }
             else
             {
@@ -737,7 +735,7 @@ namespace Garvirix.ViewModels
                 UserDialogs.Instance.HideLoading();
                 if (!string.IsNullOrEmpty(SelectedPicture.SoundFile.Path))
                 {
-                    success = await audioPlayer.Play(SelectedPicture.SoundFile.Path);
+                    await audioPlayer.Play(SelectedPicture.SoundFile.Path);
                 }
             }
         }

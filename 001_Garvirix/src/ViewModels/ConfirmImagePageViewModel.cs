@@ -54,8 +54,7 @@ namespace Garvirix.ViewModels
 
             // Throws InvalidCastException if "picture" holds something other than a byte array; a
             // missing key gives null.
-            var pic = (byte[])parameters["picture"];
-            Picture = pic;
+            Picture = (byte[])parameters["picture"];
             Source = ImageSource.FromStream(() => { return new System.IO.MemoryStream(this.Picture); });
         }
 

@@ -37,8 +37,7 @@ namespace Garvirix.ViewModels
         }
         public FacebookSiginupViewModel()
         {
-            int images = new Random().Next(1, 7);
-            SeasonalBackground = $"winter_{images}.jpg";
+            SeasonalBackground = $"winter_{new Random().Next(1, 7)}.jpg";
 
             FbSignupCommand = new DelegateCommand(async () =>
             {

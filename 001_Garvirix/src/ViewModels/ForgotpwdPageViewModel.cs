@@ -33,8 +33,7 @@ namespace Garvirix.ViewModels
 
         public ForgotpwdPageViewModel()
         {
-            int images = new Random().Next(1, 7);
-            SeasonalBackground = $"winter_{images}.jpg";
+            SeasonalBackground = $"winter_{new Random().Next(1, 7)}.jpg";
 
             ForgotpwdCommand = new DelegateCommand(async () =>
             {

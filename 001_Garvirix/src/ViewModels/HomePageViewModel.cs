@@ -33,8 +33,7 @@ namespace Garvirix.ViewModels
 
                 // The cast expects "inappPurchase" to be present and boolean; any other shape
                 // throws inside the task, and the flag is left unchanged.
-                bool state = (bool)resp["inappPurchase"];
-                App.inAppPurchaseEnabled = state;
+                App.inAppPurchaseEnabled = (bool)resp["inappPurchase"];
             });
             NotificationProvider.RegisterUser();
             ShowMenuCommand = new Command(OnMenuIconClick);

@@ -78,8 +78,7 @@ namespace Garvirix.ViewModels
 
             SwitchBackgroundCommand = new DelegateCommand(() =>
             {
-                int images = new Random().Next(1, 7);
-                SeasonalBackground = (ImageSource)$"winter_{images}.jpg";
+                SeasonalBackground = $"winter_{new Random().Next(1, 7)}.jpg";
             });
             SwitchBackgroundCommand.Execute();
 

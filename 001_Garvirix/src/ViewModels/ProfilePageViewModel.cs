@@ -113,7 +113,7 @@ namespace Garvirix.ViewModels
                     {
                         try
                         {
-                            var tons = new StoreCameraMediaOptions()
+                            var cameraOptions = new StoreCameraMediaOptions()
                             {
                                 DefaultCamera = CameraDevice.Front,
                                 CompressionQuality = 70,
@@ -122,7 +122,7 @@ namespace Garvirix.ViewModels
                             };
                             // A null photo means the user cancelled, so the method returns without
                             // touching the current image.
-                            var photo = await CrossMedia.Current.TakePhotoAsync(tons);
+                            var photo = await CrossMedia.Current.TakePhotoAsync(cameraOptions);
                             if (photo == null)
                                 return;
                             await TakePhoto(photo);
@@ -139,12 +139,12 @@ namespace Garvirix.ViewModels
                             // The media plugin must be initialized before PickPhotoAsync is
                             // called.
                             await CrossMedia.Current.Initialize();
-                            var pheeto = new PickMediaOptions()
+                            var pickOptions = new PickMediaOptions()
                             {
                                 CompressionQuality = 70,
                                 PhotoSize = PhotoSize.Small
                             };
-                            var photo = await CrossMedia.Current.PickPhotoAsync(pheeto);
+                            var photo = await CrossMedia.Current.PickPhotoAsync(pickOptions);
                             if (photo == null)
                                 return;
                             await TakePhoto(photo);
@@ -269,9 +269,6 @@ namespace Garvirix.ViewModels
             if (photo == null) return;
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
-                var path = photo.Path;
-                var pth2 = photo.AlbumPath;
-
                 using (var stream = photo.GetStream())
                     stream.CopyTo(ms);
                 photo.Dispose();

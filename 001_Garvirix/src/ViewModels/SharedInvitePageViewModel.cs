@@ -276,8 +276,7 @@ namespace Garvirix.ViewModels
         {
             try
             {
-                var permission = await CrossContacts.Current.RequestPermission();
-                if (permission)
+                if (await CrossContacts.Current.RequestPermission())
                 {
                     CrossContacts.Current.PreferContactAggregation = false;
                     if (CrossContacts.Current.Contacts != null)
@@ -295,11 +294,11 @@ namespace Garvirix.ViewModels
                                         Name = contact.DisplayName
                                     };
 
-                                    var isInvited = InvitedCollaborators.FirstOrDefault(a => a.Email != null && a.Email.ToLower().Equals(sc.Email));
-                                    if (isInvited != null)
+                                    var invitedCollaborator = InvitedCollaborators.FirstOrDefault(a => a.Email != null && a.Email.ToLower().Equals(sc.Email));
+                                    if (invitedCollaborator != null)
                                     {
                                         sc.IsInvited = true;
-                                        sc.InviteStatus = isInvited.Status;
+                                        sc.InviteStatus = invitedCollaborator.Status;
                                     }
 
                                     GarvirixContacts.Add(sc);

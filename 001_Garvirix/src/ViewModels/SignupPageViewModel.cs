@@ -74,9 +74,8 @@ namespace Garvirix.ViewModels
         public SignupPageViewModel(INavigationService navigationService)
         {
             _nav = navigationService;
-            var rng = new Random();
             // Next's upper bound is exclusive, so this picks winter_1.jpg through winter_6.jpg.
-            var i = rng.Next(1, 7);
+            var i = new Random().Next(1, 7);
             SeasonalBackground = String.Format("winter_{0}.jpg",i);
                 
             LoginCommand = new DelegateCommand(async () =>
