@@ -18,7 +18,7 @@ namespace Garvirix
         /// </summary>
         public static async Task<List<Album>> GetAllAlbums()
         {
-            var user = await UserProvider.GetCurrentUser();
+            await UserProvider.GetCurrentUser();
             var albumCache = await BlobCache.UserAccount.GetAllObjects<Album>();
             var albumList = albumCache.ToList();
             albumList.Sort(delegate (Album x, Album y)
@@ -35,7 +35,7 @@ namespace Garvirix
         }
 
 		public static async Task<List<Album>> GetNonCollaborativeAlbums() {
-			var user = await UserProvider.GetCurrentUser();
+			await UserProvider.GetCurrentUser();
 			var albumCache = await BlobCache.UserAccount.GetAllObjects<Album>();
 			var albumList = albumCache.Where(arg => !arg.IsCollaborative).ToList();
 
@@ -48,7 +48,7 @@ namespace Garvirix
 		
 		public static async Task<List<Album>> GetCollaborativeAlbums()
         {
-            var user = await UserProvider.GetCurrentUser();
+            await UserProvider.GetCurrentUser();
             var albumCache = await BlobCache.UserAccount.GetAllObjects<Album>();
             var albumList = albumCache.Where(arg => arg.IsCollaborative).ToList();
             albumList.Sort(delegate (Album x, Album y)
@@ -214,13 +214,12 @@ namespace Garvirix
             {
                 var imageId = Guid.Parse((string)data["imageId"]);
                 album.PictureIds.Add(imageId);
-                var p = new Picture
+                album.Pictures.Add(new Picture
                 {
                     Id = imageId,
                     IsLocal = false,
                     AudioStreamUrl = (string)data["audio"]
-                };
-                album.Pictures.Add(p);
+                });
             }
             return album;
         }
@@ -299,7 +298,7 @@ namespace Garvirix
             if(success)
             {
                 // The local copy is removed only after the server confirms the user left.
-                bool unused = await AlbumProvider.DeleteAlbum(album, false);
+                await AlbumProvider.DeleteAlbum(album, false);
             }
             return success;
         }
@@ -349,7 +348,7 @@ namespace Garvirix
                 // below is the all-zero Guid exactly when the picture is not yet in the album;
                 // this keeps PictureIds free of duplicates.
                 var pid = (album.PictureIds.Find(obj => obj.Equals(picture.Id))).ToString();
-                if ("00000000-0000-0000-0000-000000000000".Equals(pid))
+                if (Guid.Empty.ToString().Equals(pid))
                 {
                     album.PictureIds.Add(picture.Id);
                     await SaveAlbum(album);

@@ -79,9 +79,7 @@ namespace Garvirix
             // token surfaces as an exception rather than a null profile.
             var userJson = await httpClient.GetStringAsync(NetworkProvider.ToServer(requestUrl));
 
-            var facebookProfile = JsonConvert.DeserializeObject<FacebookProfile>(userJson);
-
-            return facebookProfile;
+            return JsonConvert.DeserializeObject<FacebookProfile>(userJson);
         }
 
     }

@@ -40,7 +40,7 @@ namespace Garvirix
             var paras = new NavigationParameters();
             paras.Add("Id", FacebookProfile.Id);
             paras.Add("email", FacebookProfile.email);
-            var idthefb = paras["Id"] as string;
+            var facebookId = paras["Id"] as string;
 
             paras.Add("FirstName", FacebookProfile.FirstName);
             paras.Add("LastName", FacebookProfile.LastName);
@@ -52,7 +52,7 @@ namespace Garvirix
 
 
                 var loginResponse = await NetworkProvider.Post<JObject>("Auth/login",
-                    new { username = idthefb, password = idthefb, email = FacebookProfile.email });
+                    new { username = facebookId, password = facebookId, email = FacebookProfile.email });
 
                 UserDialogs.Instance.HideLoading();
 
@@ -65,7 +65,7 @@ namespace Garvirix
                 else if (loginResponse != null)
                 {
                     Settings.Token = (string)loginResponse["token"];
-                    await UserProvider.SetCurrentUser(JsonConvert.DeserializeObject<User>(((object)loginResponse["user"]).ToString()));
+                    await UserProvider.SetCurrentUser(JsonConvert.DeserializeObject<User>(loginResponse["user"].ToString()));
 
                     UserDialogs.Instance.ShowLoading("Downloading Albums");
                     await AlbumProvider.resetLastSync();

@@ -28,11 +28,11 @@ namespace Garvirix
 				var id = System.Guid.Parse (((string)jObj ["objectId"]));
 				var isFavorite = (bool)jObj ["isFavorite"];
 
-				var picASync = await PictureProvider.GetPicture (id);
+				var picture = await PictureProvider.GetPicture (id);
 				// Server state overwrites the local IsFavorite flag for each returned picture.
-				picASync.IsFavorite = isFavorite;
+				picture.IsFavorite = isFavorite;
 
-				await PictureProvider.UpdatePicture (picASync);
+				await PictureProvider.UpdatePicture (picture);
 			}
 
 			// The sync mark is saved only after every change is applied, so a failure midway

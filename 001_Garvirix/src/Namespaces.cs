@@ -1,4 +1,4 @@
-// Namespaces that the first commit's using lines name; declaring them lets those lines resolve.
+// Namespaces that using lines name but that hold no types; declaring them lets those lines resolve.
 namespace Garvirix.Services.State { }
 namespace Garvirix.Services.Facebook { }
 namespace Garvirix.Materials { }

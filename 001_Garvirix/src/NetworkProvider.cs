@@ -28,9 +28,9 @@ public class NetworkProvider {
 	//Get without Data
 	public static async Task<bool> Get(string url) {	
 		HttpClient client = createClient();
-		HttpResponseMessage getTask;		
+		HttpResponseMessage response;		
 		try {	
-			getTask = await client.GetAsync(BaseUrl + url);
+			response = await client.GetAsync(BaseUrl + url);
 		
 		}catch(Exception e) { 
 			Debug.error("Exception in get " + BaseUrl + url + " " + e.StackTrace);
@@ -41,7 +41,7 @@ public class NetworkProvider {
 		}
 		// The reply must hold a boolean "success" key. A missing or non-boolean key throws here,
 		// and this method does not catch it.
-		Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());
+		Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
 		client.Dispose ();
 		return (bool)data ["success"];
 	}
@@ -51,10 +51,10 @@ public class NetworkProvider {
 		HttpClient client = createClient ();	
 		
 		
-		HttpResponseMessage getTask;
+		HttpResponseMessage response;
 
 		try {	
-			getTask = await client.GetAsync(BaseUrl + url);
+			response = await client.GetAsync(BaseUrl + url);
 		
 		}catch(Exception e) { 
 			// The toast is not awaited, and the method returns immediately while the toast shows
@@ -70,7 +70,7 @@ public class NetworkProvider {
 			return default(T);
 		}
 
-		Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());
+		Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
 		if((bool)data["success"]) {
 			// The data value comes back as a Json.NET token, not as T, so it is serialized again
 			// and then bound to T.
@@ -87,10 +87,10 @@ public class NetworkProvider {
     public static async Task<bool> Delete(string url)
     {
         HttpClient client = createClient();
-        HttpResponseMessage getTask;
+        HttpResponseMessage response;
         try
         {
-            getTask = await client.DeleteAsync(BaseUrl + url);
+            response = await client.DeleteAsync(BaseUrl + url);
         }
         catch (Exception e)
         {
@@ -99,7 +99,7 @@ public class NetworkProvider {
 			client.Dispose();
 			return false;
         }
-        Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());
+        Dictionary<string, object> data = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
         client.Dispose();
         return (bool)data["success"];
     }
@@ -109,18 +109,18 @@ public class NetworkProvider {
 	public static async Task<bool> Post(string url, object data) {
 		HttpClient client = createClient ();
 
-		HttpResponseMessage getTask;
+		HttpResponseMessage response;
 		//Check if content being sent is non-Json and handle appropriately
 		try{
 			// Ready-made HttpContent, such as multipart uploads, is sent unchanged. Any other
 			// object is sent as UTF-8 JSON.
 			if(data is HttpContent){
-				getTask = await client.PostAsync(BaseUrl + url,(HttpContent)data);
+				response = await client.PostAsync(BaseUrl + url,(HttpContent)data);
 			}else{
 
 				// StringEnumConverter writes enum values as their names rather than their numbers.
 				StringContent postData = new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented, new StringEnumConverter ()), Encoding.UTF8, "application/json");
-				getTask = await client.PostAsync(BaseUrl + url,postData);
+				response = await client.PostAsync(BaseUrl + url,postData);
 			}
 
 
@@ -136,7 +136,7 @@ public class NetworkProvider {
 		// Unlike Get and Delete, an unreadable or malformed reply is logged and reported as false
 		// instead of throwing.
 		try{
-			Dictionary<string, object> prepData = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());
+			Dictionary<string, object> prepData = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
 			returnData = (bool)prepData["success"];
 		}catch(Exception e) {
 			Debug.error("Exception in post " + BaseUrl + url + " " + e.StackTrace);
@@ -150,15 +150,15 @@ public class NetworkProvider {
 	public static async Task<T> Post<T>(string url, object data) {
 		HttpClient client = createClient ();
 
-		HttpResponseMessage getTask;
+		HttpResponseMessage response;
 		//Check if the data being sent is non-JSON and handle appropriately
 		try {
 			if(data is HttpContent){
-				getTask = await client.PostAsync(BaseUrl + url,(HttpContent)data);
+				response = await client.PostAsync(BaseUrl + url,(HttpContent)data);
 			}else{
 
 				StringContent postData = new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented, new StringEnumConverter ()), Encoding.UTF8, "application/json");
-				getTask = await client.PostAsync(BaseUrl + url,postData);
+				response = await client.PostAsync(BaseUrl + url,postData);
 			}
 		}
 		catch(Exception e) {
@@ -168,7 +168,7 @@ public class NetworkProvider {
 			return default(T);
 		}
 
-		string responseContent = await getTask.Content.ReadAsStringAsync ();
+		string responseContent = await response.Content.ReadAsStringAsync ();
 		// An empty body returns default(T) before parsing. Deserializing "" gives null, and
 		// indexing that null would throw.
 		if (responseContent == "")
@@ -195,19 +195,19 @@ public class NetworkProvider {
     {
         HttpClient client = createClient();
 
-        HttpResponseMessage getTask;
+        HttpResponseMessage response;
         //Check if the data being sent is non-JSON and handle appropriately
         try
         {
             if (data is HttpContent)
             {
 
-                getTask = await client.PutAsync(BaseUrl + url, (HttpContent)data);
+                response = await client.PutAsync(BaseUrl + url, (HttpContent)data);
             }
             else
             {
                 StringContent postData = new StringContent(JsonConvert.SerializeObject(data, Formatting.Indented, new StringEnumConverter()), Encoding.UTF8, "application/json");
-                getTask = await client.PutAsync(BaseUrl + url, postData);
+                response = await client.PutAsync(BaseUrl + url, postData);
             }
         }
         catch (Exception e)
@@ -221,15 +221,14 @@ public class NetworkProvider {
             client.Dispose();
             return default(T);
         }
-        Dictionary<string, object> prepData = JsonConvert.DeserializeObject<Dictionary<string, object>>(await getTask.Content.ReadAsStringAsync());
+        Dictionary<string, object> prepData = JsonConvert.DeserializeObject<Dictionary<string, object>>(await response.Content.ReadAsStringAsync());
         if ((bool)prepData["success"])
         {
             // The data value is a Json.NET token, so it goes back through JSON text to be bound to
             // T.
             string valueText = JsonConvert.SerializeObject(prepData["data"]);
             client.Dispose();
-            T value = JsonConvert.DeserializeObject<T>(valueText);
-            return value;
+            return JsonConvert.DeserializeObject<T>(valueText);
         }
         else
         {

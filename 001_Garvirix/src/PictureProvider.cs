@@ -51,8 +51,7 @@ namespace Garvirix
         {
             if (serverUpdate)
             {
-                var delete = await NetworkProvider.Delete("images/" + picId.ToString());
-                if (delete)
+                if (await NetworkProvider.Delete("images/" + picId.ToString()))
                 {
                     await BlobCache.UserAccount.Invalidate(picId.ToString());
                     await BlobCache.UserAccount.Invalidate(string.Format("Raw_{0}", picId.ToString("N")));
@@ -91,23 +90,19 @@ namespace Garvirix
             {
             }
 
-            Garvirix.Models.Picture p;
-            p = new Models.Picture
+            return new Models.Picture
             {
                 Id = picId,
                 IsLocal = result != null
 
             };
-            result = null;
-
-            return p;
         }
 
         public static async Task<Models.Picture> DeleteAudio(Models.Picture picture)
         {
             // The response is not checked. The audio is removed locally and cached even if the
             // server call did not succeed.
-            var response = await NetworkProvider.Get<JObject>(string.Format("Images/rmaudio/{0}", picture.Id));
+            await NetworkProvider.Get<JObject>(string.Format("Images/rmaudio/{0}", picture.Id));
             picture.DeleteAudio();
 
             await BlobCache.UserAccount.InsertObject(picture.Id.ToString(), picture);
@@ -121,15 +116,14 @@ namespace Garvirix
         /// </summary>
         public static async Task<DateTime> Synchronize(DateTime lastSyncDate, string albumid= null)
         {
-            var pictures = await BlobCache.UserAccount.GetAllObjects<Garvirix.Models.Picture>();
-            var images = pictures.ToList();
+            var cachedPictures = (await BlobCache.UserAccount.GetAllObjects<Garvirix.Models.Picture>()).ToList();
 
-            var theseAlbums = await NetworkProvider.Post<List<JObject>>("images/since", new { data = lastSyncDate });
+            var pictureUpdates = await NetworkProvider.Post<List<JObject>>("images/since", new { data = lastSyncDate });
 
-            var thisList = new List<Models.Album>();
+            var changedAlbums = new List<Models.Album>();
 
             // Each entry has its own try block, so one malformed entry only skips itself.
-            foreach (var picObj in theseAlbums)
+            foreach (var picObj in pictureUpdates)
             {
                 try
                 {
@@ -137,8 +131,7 @@ namespace Garvirix
                     // for another album, or for an album missing from the cache, are therefore
                     // still treated as synced.
                     if (lastSyncDate < (DateTime)picObj["updatedAt"]) lastSyncDate = (DateTime)picObj["updatedAt"];
-                    Models.Album album = null;
-                    album = await AlbumProvider.GetAlbum((string)picObj["albumId"]);
+                    var album = await AlbumProvider.GetAlbum((string)picObj["albumId"]);
 
                     // only sync the picture if the album is in our cache
                     if (!string.IsNullOrEmpty(albumid) && !albumid.Equals((string)picObj["albumId"])) continue;
@@ -147,9 +140,9 @@ namespace Garvirix
                     {
                         // Each album is collected once, so each one gets a single refresh message
                         // however many of its pictures changed.
-                        if (thisList.FirstOrDefault(a => a.Id.Equals(album.Id)) == null)
+                        if (changedAlbums.FirstOrDefault(a => a.Id.Equals(album.Id)) == null)
                         {
-                            thisList.Add(album);
+                            changedAlbums.Add(album);
                         }
                     }
                     catch (Exception e) { }
@@ -157,7 +150,7 @@ namespace Garvirix
                     // Matches against the snapshot of cached pictures read at the start. A cached
                     // object is updated in place, which keeps its local-only fields such as
                     // IsLocal and IsFavorite.
-                    var picture = images.Find(obj => obj.Id == Guid.Parse((string)picObj["imageId"]));
+                    var picture = cachedPictures.Find(obj => obj.Id == Guid.Parse((string)picObj["imageId"]));
                     if (picture != null)
                     {
                         // this picture is already known to us, just update it
@@ -207,7 +200,7 @@ namespace Garvirix
 
             // Messages are sent only after every entry is processed, so listeners reload each
             // album once.
-            foreach (var a in thisList)
+            foreach (var a in changedAlbums)
             {
                 Xamarin.Forms.MessagingCenter.Send<object, Guid>(App.Messaging, "ImageRefreshed", a.Id);
             }
@@ -254,7 +247,6 @@ namespace Garvirix
             await BlobCache.UserAccount.InsertObject(pic.Id.ToString(), pic);
 
             var resizer = DependencyService.Get<IImageResizer>();
-            byte[] data;
             using (var memstuff = new System.IO.MemoryStream())
             {
                 using (var stream = photo.GetStream())
@@ -273,18 +265,8 @@ namespace Garvirix
                 // failing does not prevent the other.
                 try
                 {
-                    var key = BlobCache.UserAccount;
-                    var keystring = string.Format("Thumb_{0}", pic.Id.ToString("N"));
-                    var object_ = new Models.PictureSource();
-                    Models.PictureSource object__ = object_;
-                    byte[] data2 = await resizer.ResizeImage(memstuff.ToArray(), 200, 0);
-                    object__.Data = data2;
-                    await BlobCache.UserAccount.InsertObject(keystring, object_);
-
-                    key = null;
-                    keystring = null;
-                    object__ = null;
-                    object_ = null;
+                    await BlobCache.UserAccount.InsertObject(string.Format("Thumb_{0}", pic.Id.ToString("N")),
+                        new Models.PictureSource { Data = await resizer.ResizeImage(memstuff.ToArray(), 200, 0) });
                 }
                 catch (Exception e)
                 {
@@ -294,18 +276,8 @@ namespace Garvirix
                 // now try to resize
                 try
                 {
-                    var key = BlobCache.UserAccount;
-                    var keystring = string.Format("Web_{0}", pic.Id.ToString("N"));
-                    var object_ = new Models.PictureSource();
-                    Models.PictureSource object__ = object_;
-                    data = await resizer.ResizeImage(memstuff.ToArray(), 640, 0);
-                    object__.Data = data;
-                    await BlobCache.UserAccount.InsertObject(keystring, object_);
-
-                    key = null; 
-                    keystring = null;
-                    object_ = null;
-                    object__ = null;
+                    await BlobCache.UserAccount.InsertObject(string.Format("Web_{0}", pic.Id.ToString("N")),
+                        new Models.PictureSource { Data = await resizer.ResizeImage(memstuff.ToArray(), 640, 0) });
                 }
                 catch (Exception e)
                 {
@@ -369,23 +341,12 @@ namespace Garvirix
                         if (source != null)
                         {
                             var resizer = DependencyService.Get<IImageResizer>();
-                            var key = BlobCache.UserAccount;
-                            var keystring = string.Format("Thumb_{0}", pictureid.ToString("N"));
-                            var object_ = new Models.PictureSource();
-                            Models.PictureSource object__ = object_;
-                            byte[] data2 = await resizer.ResizeImage(source.Data, 200, 0);
-                            object__.Data = data2;
-                            await BlobCache.UserAccount.InsertObject(keystring, object_);
-
-                            key = null;
-                            keystring = null;
-                            object__ = null;
-                            object_ = null;
+                            await BlobCache.UserAccount.InsertObject(string.Format("Thumb_{0}", pictureid.ToString("N")),
+                                new Models.PictureSource { Data = await resizer.ResizeImage(source.Data, 200, 0) });
                             // Clears the reference to the raw bytes before moving to the next id.
                             source.Data = null;
                             continue;
                         }
-                        source = null;
                     }
                     catch (Exception e)
                     {

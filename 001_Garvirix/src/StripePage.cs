@@ -20,8 +20,8 @@ namespace Garvirix.Views
 			// The view model sends "Open" with an album Guid; "D" formats it as hyphenated 32
 			// digits for the query string.
 			MessagingCenter.Subscribe<StripePageViewModel, Guid> (this, "Open",
-				(arg1, arg2) => {
-					var url = $"https://app.albumshop.example/checkout?albumId={arg2.ToString("D")}";
+				(sender, albumId) => {
+					var url = $"https://app.albumshop.example/checkout?albumId={albumId.ToString("D")}";
 			// UseSafariWebViewController is false, so on iOS the page opens outside an in-app
 			// Safari view; on Android the Chrome tab shows the title and an opaque black toolbar.
 			CrossShare.Current.OpenBrowser(url, new Plugin.Share.Abstractions.BrowserOptions { UseSafariWebViewController = false,

@@ -199,7 +199,7 @@ namespace Garvirix.Providers
         public static void OnRegistered(string Token)
         {
             // Save new deviceToken
-            String newToken = (String)Token;
+            String newToken = Token;
             if (!String.IsNullOrWhiteSpace(newToken))
             {
                 newToken = newToken.Trim(new Char[] { '<' }).Trim(new Char[] { '>' });

@@ -98,7 +98,6 @@ namespace Garvirix.Providers
                 IsRequesting = true;
             }
 
-            int cnt = 0;
             List<Guid> accepted = new List<Guid>();
             List<Guid> declined = new List<Guid>();
             List<Guid> answered = new List<Guid>();
@@ -113,7 +112,6 @@ namespace Garvirix.Providers
                     // way or the other.
                     if (await UserDialogs.Instance.ConfirmAsync($"{invite.FullName} Shared Album \"{invite.AlbumName}\"", "Invite", "Accept", "Decline"))
                     {
-                        cnt++;
                         await NetworkProvider.Get($"collaborators/accept/{invite.Id}");
                         accepted.Add(Guid.Parse(invite.AlbumId));
                     }
