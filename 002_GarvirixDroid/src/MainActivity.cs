@@ -29,13 +29,11 @@ namespace Garvirix.Droid
         public static Android.Content.Context AppContext;
         public static void CurrentDomainOnUnhandledException(object sender, UnhandledExceptionEventArgs exargs)
         {
-            var e = new Exception("CurrentDomainOnUnhandledException_Android", exargs.ExceptionObject as Exception);
             Microsoft.AppCenter.Crashes.Crashes.TrackError(exargs.ExceptionObject as Exception);
         }
 
         public static void EnvOnUnhandledException(object sender, RaiseThrowableEventArgs exargs)
         {
-            var e = new Exception("EnvOnUnhandledException_Android", exargs.Exception);
             Microsoft.AppCenter.Crashes.Crashes.TrackError(exargs.Exception);
         }
 
@@ -62,8 +60,7 @@ namespace Garvirix.Droid
             });
             CarouselView.FormsPlugin.Android.CarouselViewRenderer.Init();
 
-            Intent service = new Intent(this, typeof(Garvirix.Droid.Services.GCMIntentService));
-            this.StartService(service);
+            this.StartService(new Intent(this, typeof(Garvirix.Droid.Services.GCMIntentService)));
 
             // Xamarin.Forms must be initialised before LoadApplication and before the Forms
             // renderers that follow.
@@ -85,7 +82,6 @@ namespace Garvirix.Droid
             var context = this.ApplicationContext;
 
             String version = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
-            int build = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionCode;
 
             Garvirix.Models.AppData.Version = $"{version}";
         }
