@@ -39,7 +39,10 @@ namespace Garvirix
 			if (await rootFolder.CheckExistsAsync ($"Picture_{pic.AudioId}") != ExistenceCheckResult.FolderExists)
 				return false;
 
-			return await (await rootFolder.GetFolderAsync ($"Picture_{pic.AudioId}")).CheckExistsAsync ($"SoundFile{App.AudioFileExtension}") == ExistenceCheckResult.FileExists;
+			var sfile = await (await rootFolder.GetFolderAsync ($"Picture_{pic.AudioId}")).CheckExistsAsync ($"SoundFile{App.AudioFileExtension}");
+
+
+			return sfile == ExistenceCheckResult.FileExists;
 		}
 
 		/// <summary>

@@ -165,7 +165,8 @@ namespace Garvirix.ViewModels
                  // whether or not they confirm.
                  if (!album.IsPublic)
                  {
-                     if (await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Your album is not public and may not be viewable by non-freinds")) await _navigation.NavigateAsync($"AlbumSettingsPage?albumId={Album.Id.ToString()}");
+                     var result = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync("Your album is not public and may not be viewable by non-freinds");
+                     if (result) await _navigation.NavigateAsync($"AlbumSettingsPage?albumId={Album.Id.ToString()}");
                      return;
                  }
 

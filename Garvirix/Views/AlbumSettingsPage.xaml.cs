@@ -6,8 +6,8 @@ namespace Garvirix.Views
     {
         public AlbumSettingsPage()
         {
-            // Must run first, because LoadingBackground and LoadingIndicator are created from the XAML
-            // here and are null before it.
+            // Must run first, because LoadingBackground and LoadingIndicator are created from the
+            // XAML here and are null before it.
             InitializeComponent();
 
             NavigationPage.SetHasNavigationBar(this, true);
